@@ -1,8 +1,6 @@
 using System;
 using System.Windows.Forms;
 using FTD2XX_NET;
-using multigbuffer;
-using ace_vna;
 
 namespace USBpm
 {

@@ -27,6 +27,9 @@ namespace USBpm
         public Form1()
         {
             InitializeComponent();
+            // Mono answers the form's InvokeRequired only once its handle exists, and the PM
+            // thread started in Load already calls back through this.Invoke.
+            CreateHandle();
         }
 
 
@@ -848,6 +851,8 @@ namespace USBpm
                                             AddPowerWatt(ref pwr);
                                         }
                                         plotterPM.AddData(pwr);
+                                        SetMksInMainLoop();
+                                        RefreshPlotCb();
                                     }
                                     break;
 

@@ -6,7 +6,6 @@ using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Resources;
 using System.Windows.Forms;
-using ZaldaBex.USB;
 using FTD2XX_NET;
 using Microsoft.Win32;
 using Microsoft.Win32.SafeHandles;
@@ -35,18 +34,18 @@ namespace USBpm
 				{
 					str = "HIGH";
 				}
-				else if (Pwr > this.Scale_dBm_Min)
+				else if (Pwr > Scale_dBm_Min)
 				{
-					str = Pwr.ToString(this.AMPL_MWATT1_FORMAT);
+					str = Pwr.ToString(AMPL_MWATT1_FORMAT);
 				}
 				else
 				{
-					str = Pwr.ToString(this.AMPL_MWATT2_FORMAT);
+					str = Pwr.ToString(AMPL_MWATT2_FORMAT);
 				}
 			}
 			else if (this.TracePwrUnitsVector == TracePwrUnits.Watt)
 			{
-				if (Pwr < this.Scale_dBm_Min)
+				if (Pwr < Scale_dBm_Min)
 				{
 					str = "LOW";
 				}
@@ -294,7 +293,7 @@ namespace USBpm
 
 			double RefLev = this.RefLevel[TraceMeasId].UiVal;
 			double RefPos = this.RefPosition[TraceMeasId].UiVal;
-			int PointDiv = this.PointPerDiv[0].UiVal;
+			int PointDiv = (int)this.PointPerDiv[0].UiVal;
 
 			for (int i = 0; i < this.PlotPointN; i++)
 			{
@@ -524,7 +523,7 @@ namespace USBpm
                             for (int i = 0; i < PlotPointN; i++)
                             {
                                 // mouse drag event: data points are moved left or right of the graph => recalculate the spectrogram data
-                                index = point_trig - ((this.NPOINT - this.PlotPointN) / 2) - PlotPointN + this.StartPoint + i;
+                                index = point_trig - ((NPOINT - this.PlotPointN) / 2) - PlotPointN + this.StartPoint + i;
 
                                 if (StartPoint < 0)
                                 {
@@ -638,9 +637,9 @@ namespace USBpm
 			{
 				// Clamps the requested width to between 7 and NPOINT points. It returns early with
 				// 0 when the width would not change.
-				if (NEW_PlotPointN > this.NPOINT)
+				if (NEW_PlotPointN > NPOINT)
 				{
-					NEW_PlotPointN = this.NPOINT;
+					NEW_PlotPointN = NPOINT;
 				}
 				else if (NEW_PlotPointN < 7)
 				{

@@ -8,7 +8,6 @@ using System.IO;
 using System.Net.NetworkInformation;
 using System.Resources;
 using System.Globalization;
-using QueLib;
 using System.Collections.Concurrent;
 
 namespace USBpm

@@ -5,8 +5,6 @@ using System.Resources;
 using FTD2XX_NET;
 using Microsoft.Reporting.WinForms;
 using System.Runtime.InteropServices;
-using ace_vna;
-using multigbuffer;
 
 
 namespace USBpm

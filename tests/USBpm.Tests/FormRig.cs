@@ -1,0 +1,181 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using USBpm;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace USBpm.Tests
+{
+    /// <summary>
+    /// Runs Form1 as Program does, with its settings in a fresh folder and the stand-in sensors
+    /// measuring the given levels; reaches the form's private members by name.
+    /// </summary>
+    public sealed class FormRig : IDisposable
+    {
+        public readonly Form1 Form;
+        public readonly string SettingsDir;
+
+        public FormRig(string levels = "-20", string settingsXml = null, bool show = true)
+        {
+            string home = Path.Combine(Path.GetTempPath(), "usbpm-test-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
+            Environment.SetEnvironmentVariable("USBPM_STUB_DBM", levels);
+            Environment.SetEnvironmentVariable("USBPM_STUB_NODEVICE", null);
+            SettingsDir = Path.Combine(home, "Rensara", "USBpm");
+            if (settingsXml != null)
+            {
+                Directory.CreateDirectory(SettingsDir);
+                File.WriteAllText(Path.Combine(SettingsDir, "Settings.xml"), settingsXml);
+            }
+            Form = new Form1();
+            if (show)
+            {
+                Form.Show();
+                Pump(100);
+            }
+        }
+
+        /// <summary>A Settings.xml holding the given keys in the order the program reads them.</summary>
+        public static string Settings(params string[] nameValues)
+        {
+            string xml = "<Settings>";
+            for (int i = 0; i < nameValues.Length; i += 2)
+            {
+                xml += string.Format("<Setting Name=\"{0}\">{1}</Setting>", nameValues[i], nameValues[i + 1]);
+            }
+            return xml + "</Settings>";
+        }
+
+        public static void Pump(int ms)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(ms);
+            while (DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(5);
+            }
+        }
+
+        public void WaitFor(Func<bool> condition, string what, int ms = 8000)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(ms);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < end, "timed out waiting for " + what);
+                Application.DoEvents();
+                Thread.Sleep(5);
+            }
+        }
+
+        private static MemberInfo Member(string name)
+        {
+            MemberInfo[] found = typeof(Form1).GetMember(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+            Assert.True(found.Length > 0, "no member " + name);
+            return found[0];
+        }
+
+        public T Get<T>(string name)
+        {
+            MemberInfo m = Member(name);
+            FieldInfo f = m as FieldInfo;
+            return (T)(f != null ? f.GetValue(Form) : ((PropertyInfo)m).GetValue(Form));
+        }
+
+        public void Set(string name, object value)
+        {
+            ((FieldInfo)Member(name)).SetValue(Form, value);
+        }
+
+        public object Call(string name, params object[] args)
+        {
+            foreach (MethodInfo mi in typeof(Form1).GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
+            {
+                if (mi.Name == name && mi.GetParameters().Length == args.Length)
+                {
+                    return mi.Invoke(Form, args);
+                }
+            }
+            throw new MissingMethodException(name);
+        }
+
+        public string Text(string control)
+        {
+            return Get<Control>(control).Text;
+        }
+
+        public T Plot<T>(string name)
+        {
+            object plot = Get<object>("plotterPM");
+            MemberInfo m = plot.GetType().GetMember(name)[0];
+            FieldInfo f = m as FieldInfo;
+            return (T)(f != null ? f.GetValue(plot) : ((PropertyInfo)m).GetValue(plot));
+        }
+
+        /// <summary>Function key, as pressed on the keyboard.</summary>
+        public void Key(Keys key)
+        {
+            Form.ManageKeyShortcut(key);
+            Pump(20);
+        }
+
+        /// <summary>Soft key n (1-6) clicked.</summary>
+        public void Soft(int n)
+        {
+            Get<Button>("btn" + n).PerformClick();
+            Pump(20);
+        }
+
+        /// <summary>Types text into the edit box and presses Enter.</summary>
+        public void Enter(string text)
+        {
+            Get<TextBox>("txtParamEdit").Text = text;
+            Call("Form1_KeyDown", Form, new KeyEventArgs(Keys.Enter));
+            Pump(20);
+        }
+
+        /// <summary>An arrow key, through the form's command-key handling.</summary>
+        public void Arrow(Keys key)
+        {
+            Message msg = new Message();
+            Call("ProcessCmdKey", msg, key);
+            Pump(20);
+        }
+
+        public string SoftText(int n)
+        {
+            DualFontButton b = Get<DualFontButton>("btn" + n);
+            return b.Text1 + "|" + b.Text2;
+        }
+
+        /// <summary>F12, then waits for the PM thread to release the sensor and end.</summary>
+        public void Close()
+        {
+            if (Form.IsDisposed)
+            {
+                return;
+            }
+            Thread pm = Get<Thread>("PMThread");
+            Form.ManageKeyShortcut(Keys.F12);
+            DateTime end = DateTime.Now.AddSeconds(10);
+            while (pm != null && pm.IsAlive && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(5);
+            }
+            Assert.False(pm != null && pm.IsAlive, "PM thread still running after F12");
+        }
+
+        public void Dispose()
+        {
+            if (Form.Visible)
+            {
+                Close();
+            }
+            Form.Dispose();
+        }
+    }
+}
