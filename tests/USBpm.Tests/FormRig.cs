@@ -18,10 +18,12 @@ namespace USBpm.Tests
     {
         public readonly Form1 Form;
         public readonly string SettingsDir;
+        public readonly string Home;
 
-        public FormRig(string levels = "-20", string settingsXml = null, bool show = true)
+        public FormRig(string levels = "-20", string settingsXml = null, bool show = true, string home = null)
         {
-            string home = Path.Combine(Path.GetTempPath(), "usbpm-test-" + Guid.NewGuid().ToString("N"));
+            home = home ?? Path.Combine(Path.GetTempPath(), "usbpm-test-" + Guid.NewGuid().ToString("N"));
+            Home = home;
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
             Environment.SetEnvironmentVariable("USBPM_STUB_DBM", levels);
             Environment.SetEnvironmentVariable("USBPM_STUB_NODEVICE", null);
@@ -50,7 +52,7 @@ namespace USBpm.Tests
             return xml + "</Settings>";
         }
 
-        public static void Pump(int ms)
+        public void Pump(int ms)
         {
             DateTime end = DateTime.Now.AddMilliseconds(ms);
             while (DateTime.Now < end)
@@ -143,6 +145,44 @@ namespace USBpm.Tests
             Message msg = new Message();
             Call("ProcessCmdKey", msg, key);
             Pump(20);
+        }
+
+        /// <summary>
+        /// Answers the next save dialog with path, as a user typing the name and pressing Save.
+        /// </summary>
+        public static void AcceptSaveDialog(string path)
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            timer.Interval = 200;
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form dialog in new System.Collections.ArrayList(Application.OpenForms))
+                {
+                    if (dialog is Form1)
+                    {
+                        continue;
+                    }
+                    timer.Stop();
+                    Control[] kids = new Control[dialog.Controls.Count];
+                    dialog.Controls.CopyTo(kids, 0);
+                    foreach (Control k in kids)
+                    {
+                        if (k.GetType() == typeof(ComboBox) && !k.Text.Contains("(*."))
+                        {
+                            k.Text = path;
+                        }
+                    }
+                    foreach (Control k in kids)
+                    {
+                        if (k is Button && k.Text == "Save")
+                        {
+                            ((Button)k).PerformClick();
+                        }
+                    }
+                    return;
+                }
+            };
+            timer.Start();
         }
 
         public string SoftText(int n)
