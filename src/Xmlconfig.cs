@@ -13,18 +13,23 @@ namespace USBpm
         private XmlDocument doc = new XmlDocument();
 
         /// <summary>
-        /// Loads the file; when it is missing, create false throws and create true starts an
-        /// empty document.
+        /// Loads the file; when it is missing or unreadable, create false throws and create true
+        /// starts an empty document.
         /// </summary>
         public Xmlconfig(string file, bool create)
         {
-            if (create && !File.Exists(file))
-            {
-                this.doc.AppendChild(this.doc.CreateElement("Settings"));
-            }
-            else
+            try
             {
                 this.doc.Load(file);
+            }
+            catch (Exception)
+            {
+                if (!create)
+                {
+                    throw;
+                }
+                this.doc = new XmlDocument();
+                this.doc.AppendChild(this.doc.CreateElement("Settings"));
             }
             this.Settings = new SettingsList(this.doc);
         }

@@ -20,13 +20,13 @@ namespace USBpm.Tests
         public readonly string SettingsDir;
         public readonly string Home;
 
-        public FormRig(string levels = "-20", string settingsXml = null, bool show = true, string home = null)
+        public FormRig(string levels = "-20", string settingsXml = null, bool show = true, string home = null, string noDevice = null)
         {
             home = home ?? Path.Combine(Path.GetTempPath(), "usbpm-test-" + Guid.NewGuid().ToString("N"));
             Home = home;
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
             Environment.SetEnvironmentVariable("USBPM_STUB_DBM", levels);
-            Environment.SetEnvironmentVariable("USBPM_STUB_NODEVICE", null);
+            Environment.SetEnvironmentVariable("USBPM_STUB_NODEVICE", noDevice);
             SettingsDir = Path.Combine(home, "Rensara", "USBpm");
             if (settingsXml != null)
             {
@@ -39,6 +39,14 @@ namespace USBpm.Tests
                 Form.Show();
                 Pump(100);
             }
+        }
+
+        /// <summary>The USB power meter family, chosen in the settings, open and reading.</summary>
+        public static FormRig UsbPowerMeter(string levels, string modeWork = "0")
+        {
+            FormRig rig = new FormRig(levels, Settings("Language", "ENG", "PMselect", "1", "SerialNumber", "", "ModeWork", modeWork));
+            rig.WaitFor(() => rig.Text("lblSensor") == "Rensara Sensor:EL3012000001" && rig.Text("lblPower") != "", "USB power meter reading");
+            return rig;
         }
 
         /// <summary>A Settings.xml holding the given keys in the order the program reads them.</summary>

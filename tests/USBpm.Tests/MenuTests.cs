@@ -8,13 +8,6 @@ namespace USBpm.Tests
 {
     public class MenuTests
     {
-        private static FormRig UsbPowerMeter(string levels)
-        {
-            FormRig rig = new FormRig(levels, FormRig.Settings("Language", "ENG", "PMselect", "1"));
-            rig.WaitFor(() => rig.Text("lblSensor") == "Rensara Sensor:EL3012000001" && rig.Text("lblPower") != "", "USB power meter reading");
-            return rig;
-        }
-
         [Fact]
         public void TypedFrequencyReachesSensorAndLimitsFollowTheFamily()
         {
@@ -31,6 +24,7 @@ namespace USBpm.Tests
 
                 rig.Key(Keys.F4);
                 rig.Soft(1);
+                rig.WaitFor(() => rig.Text("lblSensor") == "Rensara Sensor:EL3012000001" && rig.Get<object>("PMThreadCurrentStatus").ToString() == "ReadPower", "USB power meter reading");
                 rig.Key(Keys.F1);
                 rig.Enter("3400");
                 Assert.Equal(3501.0, rig.Get<DoubleParameter>("MeasuringFrequency").UiVal);
@@ -44,7 +38,7 @@ namespace USBpm.Tests
         [Fact]
         public void SingleCaptureFillsPlotThenZoomAndRubberBand()
         {
-            using (FormRig rig = UsbPowerMeter("-40,-10"))
+            using (FormRig rig = FormRig.UsbPowerMeter("-40,-10"))
             {
                 rig.Key(Keys.F1);
                 rig.Soft(3);
@@ -85,7 +79,7 @@ namespace USBpm.Tests
         [Fact]
         public void NormalModeRearmsUntilStoppedAndContinueScrollsAgain()
         {
-            using (FormRig rig = UsbPowerMeter("-40,-10"))
+            using (FormRig rig = FormRig.UsbPowerMeter("-40,-10"))
             {
                 rig.Key(Keys.F1);
                 rig.Soft(4);
@@ -155,7 +149,7 @@ namespace USBpm.Tests
         [Fact]
         public void OffsetRelativeMemToRefAndAbsRel()
         {
-            using (FormRig rig = UsbPowerMeter("-20"))
+            using (FormRig rig = FormRig.UsbPowerMeter("-20"))
             {
                 rig.Key(Keys.F2);
                 rig.Soft(3);
@@ -223,7 +217,7 @@ namespace USBpm.Tests
         [Fact]
         public void PresetChangesSamplingAndTimeAxis()
         {
-            using (FormRig rig = UsbPowerMeter("-20"))
+            using (FormRig rig = FormRig.UsbPowerMeter("-20"))
             {
                 rig.Key(Keys.F3);
                 rig.Soft(1);
