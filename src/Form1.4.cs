@@ -152,6 +152,7 @@ namespace USBpm
             {
                 UIResfreshTime = 10000;
             }
+            LoadMenuSetup1Cb(5);
 
 			return 0;
         }

@@ -15,14 +15,16 @@ namespace USBpm
         #region DISPLAY CALLBACKS
 
         /// <summary>
-        /// The *Cb helpers can be called from the PM and reader threads: the call is marshalled to
-        /// the UI thread, and an Invoke failure while the form is closing is ignored.
+        /// The *Cb helpers can be called from the PM and reader threads: the call is posted to the
+        /// UI thread without waiting, so those threads never stall while the UI thread sleeps in
+        /// Load or CloseConn (a stalled PM thread would overwrite the close request when it
+        /// resumes). A failure while the form is closing is ignored.
         /// </summary>
         private void InvokeCb(Delegate d, params object[] args)
         {
             try
             {
-                this.Invoke(d, args);
+                this.BeginInvoke(d, args);
             }
             catch (Exception)
             {
@@ -347,13 +349,14 @@ namespace USBpm
 
         /// <summary>
         /// Reader thread: woken by the driver when characters arrive, hands them to
-        /// DecodeSerialData and then raises DataReceived. Runs until _done is set.
+        /// DecodeSerialData and then raises DataReceived. Runs until _done is set, or until a new
+        /// OpenSerial has started the next reader.
         /// </summary>
         private void ReadSerialLoop()
         {
             FTDI device = myFtdiDevice;
             EventWaitHandle wait = evHandle;
-            while (!_done)
+            while (!_done && wait == evHandle)
             {
                 wait.WaitOne(100);
                 uint available = 0;
@@ -432,7 +435,7 @@ namespace USBpm
         {
             SaveFileDialog dlg = new SaveFileDialog();
             dlg.InitialDirectory = DefaultReportDir;
-            dlg.Filter = "Report files (*.*)|*.*";
+            dlg.Filter = "pdf files (*.pdf)|*.pdf";
             dlg.FileName = "ReportPM_" + DateTime.Now.ToString("yyyyMMdd_HHmmss");
             if (dlg.ShowDialog() == DialogResult.OK)
             {

@@ -316,7 +316,7 @@ namespace USBpm
                                    resourceManager.GetString("MenuMarker"), "1/2",
                                    MenuMarkerNormal_Button_1, MenuMarkerNormal_Button_1, MenuMarkerNormal_Button_1,
                                    MenuMarkerNormal_Button_1, MenuMarkerNormal_Button_1, MenuMarkerNormal_Button_1,
-                                   SetMkFreqIncr, Fnull, SetMkFreq, Fnull, Fnull, MkFreqUp, MkFreqDown, Fnull, Fnull, Fnull);
+                                   SetMkFreqIncr, Fnull, (SelectedMarker > 0) ? SetMkFreq : (MenuValueFunction)Fnull, Fnull, Fnull, MkFreqUp, MkFreqDown, Fnull, Fnull, Fnull);
             SelectedMenu = MenuList.MARKER_NORMAL_1;
             LoadMenu(CurrentMenu);
             ClearButtonUnderline();
@@ -353,7 +353,6 @@ namespace USBpm
             foreach (Marker mk in markers)
             {
                 mk.FreqVectorIdx.UiVal = Math.Max(0, Math.Min(PlotPointN - 1, mk.FreqVectorIdx.UiVal));
-                mk.OrdinateValue.Imag = 0;
                 mk.Selected = mk.Selected && mk.Enabled;
             }
             SelectedMarker = 0;

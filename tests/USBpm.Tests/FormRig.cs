@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -156,38 +157,41 @@ namespace USBpm.Tests
         }
 
         /// <summary>
-        /// Answers the next save dialog with path, as a user typing the name and pressing Save.
+        /// Answers the next save dialog with path, as a user typing the name and pressing Save;
+        /// cancels it when that does not close it within 10 s, so a test fails instead of hanging.
         /// </summary>
         public static void AcceptSaveDialog(string path)
         {
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
-            timer.Interval = 200;
+            DateTime end = DateTime.Now.AddSeconds(10);
+            timer.Interval = 300;
             timer.Tick += (s, e) =>
             {
                 foreach (Form dialog in new System.Collections.ArrayList(Application.OpenForms))
                 {
-                    if (dialog is Form1)
+                    Control[] kids = new Control[dialog.Controls.Count];
+                    dialog.Controls.CopyTo(kids, 0);
+                    Button save = (Button)kids.FirstOrDefault(k => k is Button && k.Text == "Save");
+                    if (save == null)
                     {
                         continue;
                     }
-                    timer.Stop();
-                    Control[] kids = new Control[dialog.Controls.Count];
-                    dialog.Controls.CopyTo(kids, 0);
-                    foreach (Control k in kids)
+                    if (DateTime.Now > end)
                     {
-                        if (k.GetType() == typeof(ComboBox) && !k.Text.Contains("(*."))
-                        {
-                            k.Text = path;
-                        }
+                        timer.Stop();
+                        dialog.Close();
+                        return;
                     }
-                    foreach (Control k in kids)
+                    foreach (Control k in kids.Where(k => k.GetType() == typeof(ComboBox) && !k.Text.Contains("(*.")))
                     {
-                        if (k is Button && k.Text == "Save")
-                        {
-                            ((Button)k).PerformClick();
-                        }
+                        k.Text = path;
                     }
+                    save.PerformClick();
                     return;
+                }
+                if (File.Exists(path))
+                {
+                    timer.Stop();
                 }
             };
             timer.Start();

@@ -271,6 +271,7 @@ namespace USBpm.Tests
                 rig.Enter("x");
                 rig.Arrow(Keys.Up);
                 Assert.Equal(51, rig.Get<int>("UIResfreshTime"));
+                Assert.Equal("Refresh ms|51ms", rig.SoftText(1));
             }
         }
 
