@@ -410,7 +410,6 @@ namespace USBpm
                     PMselect = (PMselect == MINICIRCUIT) ? USB_POWERMETER : MINICIRCUIT;
                     PMThreadCurrentStatus = PMThreadStatus.Init;
                     changingCOM = false;
-                    LoadMenuSetup(0);
                     break;
                 case 2: ViewMin = !ViewMin;
                     break;
