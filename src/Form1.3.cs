@@ -48,10 +48,12 @@ namespace USBpm
 				if (Pwr < Scale_dBm_Min)
 				{
 					str = "LOW";
+					Pwr /= 1000.0;
 				}
 				else if (Pwr > 32000.0)
 				{
 					str = "HIGH";
+					Pwr /= 1000.0;
 				}
 				else
 				{
@@ -310,6 +312,9 @@ namespace USBpm
 			this.plotterPM.RedrawGrid();
 
 			this.CntAddPwr = 0;
+			this.PWRminOld = -1001;
+			this.PWRavgOld = -1001;
+			this.PWRmaxOld = -1001;
 
 			this.plotterPM.InitData();
 			this.plotterPM.Refresh();
@@ -1222,7 +1227,7 @@ namespace USBpm
                     if (this.markers[i].Enabled == true)
                     {
                         this.markers[i].Selected = true;
-                        this.SelectedMarker = i;
+                        this.SelectedMarker = i + 1;
                         return false;
                     }
 

@@ -41,8 +41,11 @@ namespace USBpm
                     break;
                 // Key 5 opens the single-marker menu for whichever marker is current, which may be
                 // one chosen earlier rather than by this key press.
-                case 5: LoadMenuSingleMarker(SelectedMarker);
-                    DisplaySelMarkerFreq();
+                case 5: if (SelectedMarker > 0)
+                    {
+                        LoadMenuSingleMarker(SelectedMarker);
+                        DisplaySelMarkerFreq();
+                    }
                     break;
                 case 6: LoadMenuNormalMarker_3();
                     break;
@@ -219,6 +222,8 @@ namespace USBpm
                 if (SelectedMarker < 1) SelectedMarker = 8;
                 Cont++;
             } while (!markers[SelectedMarker - 1].Enabled && Cont < 8);
+            DeselectAllMarkers();
+            markers[SelectedMarker - 1].Selected = true;
             LoadMkMenuCb(SelectedMarker);
             return 0;
         }

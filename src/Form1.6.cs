@@ -200,6 +200,18 @@ namespace USBpm
             }
         }
 
+        private void UpdateTraceButtonTextCb()
+        {
+            if (this.InvokeRequired)
+            {
+                InvokeCb(new PlotDel(UpdateTraceButtonTextCb));
+            }
+            else
+            {
+                UpdateTraceButtonText();
+            }
+        }
+
         #endregion
 
         #region POWER UNITS
@@ -258,6 +270,7 @@ namespace USBpm
                 DisplayMeasUnitsCb(GetFormat());
                 AssignTraceMkYlabel(GetFormat(), Marker.FormatTypeEnum.PHASE);
                 InitPlotCb();
+                UpdateTraceButtonTextCb();
             }
         }
 

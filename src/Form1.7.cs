@@ -405,11 +405,11 @@ namespace USBpm
             switch (SelectedParameter)
             {
                 case 1:
-                    // The PM thread pauses while the family changes, then starts over from Init.
-                    changingCOM = true;
                     PMselect = (PMselect == MINICIRCUIT) ? USB_POWERMETER : MINICIRCUIT;
+                    SetFreqLimits();
+                    ClampParam(MeasuringFrequency);
+                    DisplayFreqCb(MeasuringFrequency.UiVal.ToString(FREQ_FORMAT));
                     PMThreadCurrentStatus = PMThreadStatus.Init;
-                    changingCOM = false;
                     break;
                 case 2: ViewMin = !ViewMin;
                     break;

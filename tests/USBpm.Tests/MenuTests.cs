@@ -24,10 +24,11 @@ namespace USBpm.Tests
 
                 rig.Key(Keys.F4);
                 rig.Soft(1);
+                Assert.Equal("3000.000", rig.Text("lblFreq"));
                 rig.WaitFor(() => rig.Text("lblSensor") == "Rensara Sensor:EL3012000001" && rig.Get<object>("PMThreadCurrentStatus").ToString() == "ReadPower", "USB power meter reading");
                 rig.Key(Keys.F1);
                 rig.Enter("3400");
-                Assert.Equal(3501.0, rig.Get<DoubleParameter>("MeasuringFrequency").UiVal);
+                Assert.Equal(3000.0, rig.Get<DoubleParameter>("MeasuringFrequency").UiVal);
                 rig.Enter("0.009");
                 Assert.Equal("0.009", rig.Text("lblFreq"));
                 rig.Arrow(Keys.Down);
@@ -113,10 +114,14 @@ namespace USBpm.Tests
                 rig.WaitFor(() => y[y.Length - 1] == 1.0, "trace in W");
                 Assert.Equal("F2 Trace [W]", rig.Get<ToolStripMenuItem>("traceToolStripMenuItem").Text);
                 Assert.Equal("W", rig.Get<Marker[]>("markers")[0].OrdinateUnit);
+                Environment.SetEnvironmentVariable("USBPM_STUB_DBM", "-20");
+                rig.WaitFor(() => Math.Abs(y[y.Length - 1] - 1e-5) < 1e-9, "LOW reading plotted in W");
 
                 rig.Soft(2);
                 rig.Soft(4);
+                Environment.SetEnvironmentVariable("USBPM_STUB_DBM", "30");
                 rig.WaitFor(() => rig.Text("lblUnits") == "W", "Auto W/mW switched to W");
+                rig.WaitFor(() => rig.Get<ToolStripMenuItem>("traceToolStripMenuItem").Text == "F2 Trace [W]", "trace entry in W");
             }
         }
 
@@ -211,6 +216,28 @@ namespace USBpm.Tests
                 rig.Soft(6);
                 rig.Soft(2);
                 Assert.DoesNotContain(mk, m => m.Enabled);
+            }
+        }
+
+        [Fact]
+        public void MkFunctionsAndNextMarkerFollowTheSelectedMarker()
+        {
+            using (FormRig rig = new FormRig())
+            {
+                Marker[] mk = rig.Get<Marker[]>("markers");
+                rig.Key(Keys.F5);
+                string page1 = rig.SoftText(1);
+                rig.Soft(5);
+                Assert.Equal(page1, rig.SoftText(1));
+                rig.Soft(1);
+                rig.Soft(2);
+                rig.Soft(3);
+                rig.Soft(3);
+                rig.Soft(5);
+                Assert.Equal("MARKER 1", rig.Text("labelMM"));
+                rig.Arrow(Keys.Down);
+                Assert.Equal("MARKER 2", rig.Text("labelMM"));
+                Assert.True(mk[1].Selected && !mk[0].Selected);
             }
         }
 
