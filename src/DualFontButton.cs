@@ -34,7 +34,16 @@ namespace USBpm
         public Font Font1
         {
             get { return this.font1; }
-            set { this.font1 = value; this.Invalidate(); }
+            set
+            {
+                // Each menu change hands in a new font: the one it replaces is released.
+                if (this.font1 != null && this.font1 != value)
+                {
+                    this.font1.Dispose();
+                }
+                this.font1 = value;
+                this.Invalidate();
+            }
         }
 
         protected override void OnPaint(PaintEventArgs e)

@@ -532,42 +532,42 @@ namespace USBpm
                         else
                         {
                             // The countdown decrements once per sample. The capture is plotted
-                            // when it reaches exactly zero.
+                            // when it reaches zero; a pre-trigger of 10 starts it at zero, so the
+                            // capture ends at the trigger sample.
                             TrigCounterIndex--;
-                            if (TrigCounterIndex == 0)
+                            if (TrigCounterIndex <= 0)
                             {
                                 int buf = indexMEMtrigbuff;
                                 TrigPnt_event[buf] = TrigPnt_buffer[buf];
-                                int lastDirect = 0;
                                 // Copies the last PlotPointN samples that end at the current write
                                 // position of the ring buffer. Samples before index 0 wrap around
-                                // to the tail of the buffer.
+                                // to the tail of the buffer, which ends at Length - 2.
                                 for (int k = 0; k < PlotPointN; k++)
                                 {
                                     int src = TrigPnt_buffer[buf] - PlotPointN + k;
+                                    double sample;
                                     if (src >= 0)
                                     {
-                                        pwr = TrigMEMbuffer[buf][src];
-                                        lastDirect = k;
+                                        sample = TrigMEMbuffer[buf][src];
                                     }
                                     else
                                     {
-                                        pwr = TrigMEMbuffer[buf][TrigMEMbuffer[buf].Length - (PlotPointN - lastDirect) + k];
+                                        sample = TrigMEMbuffer[buf][TrigMEMbuffer[buf].Length - 1 + src];
                                     }
 
                                     // The capture is stored in dBm and converted to a linear value
                                     // only for display.
                                     if (TracePwrUnitsVector == TracePwrUnits.mWatt || TracePwrUnitsVector == TracePwrUnits.Watt)
                                     {
-                                        double plotMw = ConvertTomW(pwr);
+                                        double plotMw = ConvertTomW(sample);
                                         CalculatePowerWatt(ref plotMw);
-                                        pwr = plotMw;
+                                        sample = plotMw;
                                     }
-                                    plotterPM.AddData(pwr);
+                                    plotterPM.AddData(sample);
                                     if (CntAddPwr < PlotPointN)
                                         CntAddPwr++;
                                     if (k < TrigPlotBuffer[buf].Length)
-                                        TrigPlotBuffer[buf][k] = pwr;
+                                        TrigPlotBuffer[buf][k] = sample;
                                 }
 
                                 SetMksInMainLoop();
@@ -643,7 +643,9 @@ namespace USBpm
                             CntAddPwr++;
                     }
                 }
-                else if (fields[i] != "" && fields[i].Length == 3)
+                // The last field has no ';' after it yet, so a 3-character one may be the start
+                // of a power record: it is kept below for the next chunk.
+                else if (fields[i] != "" && fields[i].Length == 3 && i < fields.Length - 1)
                 {
                     StreamDatiActive = fields[i].Substring(2, 1) != "0";
                 }
@@ -905,13 +907,15 @@ namespace USBpm
                                         DisplaySensorModelCb("Rensara Sensor:");
                                         break;
                                     }
-                                    timer1.Enabled = true;
+                                    InvokeCb(new MethodInvoker(delegate { timer1.Enabled = true; }));
                                     LblErrorVisibleCb(false);
                                     PMThreadCurrentStatus = PMThreadStatus.SetPowerMeterParameter;
                                     DisplaySensorModelCb("Rensara Sensor:" + SerialPortName);
-                                    // stop the data stream before querying the sensor
+                                    // stop the data stream before querying the sensor; the wait
+                                    // also ends when a close request or a failed write changes
+                                    // the state
                                     StreamDatiActive = true;
-                                    while (StreamDatiActive)
+                                    while (StreamDatiActive && PMThreadCurrentStatus == PMThreadStatus.SetPowerMeterParameter)
                                     {
                                         SendWrCommand("SM0;");
                                         Thread.Sleep(10);
@@ -954,10 +958,11 @@ namespace USBpm
                                     switch (ModeWork)
                                     {
                                         // Mode 3 polls: the stream stays off, and ReadPower sends
-                                        // "RP;" on each pass.
+                                        // "RP;" on each pass. The stream-off waits end too when a
+                                        // close request or a failed write changes the state.
                                         case 3:
                                             StreamDatiActive = true;
-                                            while (StreamDatiActive)
+                                            while (StreamDatiActive && PMThreadCurrentStatus == PMThreadStatus.ReadPower)
                                             {
                                                 SendWrCommand("SM0;");
                                                 Thread.Sleep(10);
@@ -978,7 +983,7 @@ namespace USBpm
                                             // Unlike mode 3, StreamDatiActive is not forced to
                                             // true here, so this loop runs only if the stream is
                                             // still reported active.
-                                            while (StreamDatiActive)
+                                            while (StreamDatiActive && PMThreadCurrentStatus == PMThreadStatus.ReadPower)
                                             {
                                                 SendWrCommand("SM0;");
                                                 Thread.Sleep(10);

@@ -335,6 +335,11 @@ namespace USBpm
 						ret = "[mW]";
 						break;
 					}
+				case TracePwrUnits.Watt:
+					{
+						ret = "[W]";
+						break;
+					}
 			}
 			return ret;
 		}
@@ -532,7 +537,7 @@ namespace USBpm
 
                                 if (StartPoint < 0)
                                 {
-                                    if (index > 0 || index > TrigMEMbuffer[TrigIdx].Length)
+                                    if (index >= 0 && index < TrigMEMbuffer[TrigIdx].Length)
                                     {
                                         value = TrigMEMbuffer[TrigIdx][index];
 
@@ -549,10 +554,9 @@ namespace USBpm
                                     }
                                     else if (index < 0)
                                     {
-                                        // A negative index wraps to the end of the capture. The
-                                        // wrap counts from the length of the outer TrigMEMbuffer
-                                        // array, not the selected inner buffer.
-                                        index = TrigMEMbuffer.Length - 1 + index;
+                                        // A negative index wraps to the end of the ring buffer,
+                                        // whose last written slot is Length - 2.
+                                        index = TrigMEMbuffer[TrigIdx].Length - 1 + index;
 
                                         if (index < point_trig)
                                         {
@@ -668,6 +672,8 @@ namespace USBpm
 
 				//calcolo di quanto zoomare in sinistra e destra
 				int StartPunto = this.StartPointZoom + (int)(this.PlotPointN / 2 - NEW_PlotPointN / 2);
+				// A window reaching past either end of the capture is moved back inside it.
+				StartPunto = Math.Max(0, Math.Min(StartPunto, NPOINT - NEW_PlotPointN));
 
                 if (NEW_PlotPointN <= NbufferGr)
                 {
@@ -745,6 +751,10 @@ namespace USBpm
 				//calcolo di quanto zoomare in sinistra e destra
 				int StartPunto = this.StartPointZoom + (int)(this.PlotPointN / points * mZoom);
 
+                // A band reaching past either end of the capture is moved back inside it.
+                NEW_PlotPointN = Math.Min(NEW_PlotPointN, NPOINT);
+                StartPunto = Math.Max(0, Math.Min(StartPunto, NPOINT - NEW_PlotPointN));
+
                 // Returns 1 when the window would be no wider than NbufferGr points, which shows
                 // the "Zoom limit reached" message. The check runs before any state changes.
                 if (NEW_PlotPointN <= NbufferGr)
@@ -768,9 +778,7 @@ namespace USBpm
 					{
 						for (int i = 0; i < this.PlotPointN; i++)
 						{
-							// Copies the zoomed slice out of the stored trigger plot. A window
-							// past the end of the buffer throws, and the catch turns that into a
-							// return value of 1.
+							// Copies the zoomed slice out of the stored trigger plot.
 							this.plotterPM.Ydata[i] = this.TrigPlotBuffer[TrigIdx][i + StartPunto];
 						}
 					}
@@ -814,10 +822,10 @@ namespace USBpm
 		
 
 		/// <summary>
-		/// A missing or unreadable preset file is replaced by the default file and then read again.
-		/// If saving also fails, this recursion does not end.
+		/// A missing or unreadable preset file is replaced by the default file and then read again,
+		/// once: if saving also fails, the presets stay as they are.
 		/// </summary>
-		private void LoadPresetUSB_PM()
+		private void LoadPresetUSB_PM(bool saveDefaults = true)
 		{
 			string fname = Path.Combine(SettingsDirName, "PresetPM.xml");
 			try
@@ -854,8 +862,11 @@ namespace USBpm
 			}
 			catch (System.Exception)
 			{
-				SavePresetUSB_PM();
-				LoadPresetUSB_PM();
+				if (saveDefaults)
+				{
+					SavePresetUSB_PM();
+					LoadPresetUSB_PM(false);
+				}
 			}
 		}
 

@@ -90,16 +90,18 @@ namespace USBpm
                     }
 
  
-                SaveFileDialog a1 = new SaveFileDialog();
-                a1.InitialDirectory = DefaultTraceDir;
-                a1.Filter = "s1p files (*.s1p)|*.s1p";
-                a1.FilterIndex = 1;
-                a1.FileName = "TracePM_" + Period_Continue.ToString() + "ms";
-                if (a1.ShowDialog() == DialogResult.OK)
-                { //save
-                    // The text is built before the dialog, so a cancelled dialog only discards it;
-                    // any exception in building or writing goes to the message box below.
-                    System.IO.File.WriteAllText(a1.FileName, StdTraceFile);
+                using (SaveFileDialog a1 = new SaveFileDialog())
+                {
+                    a1.InitialDirectory = DefaultTraceDir;
+                    a1.Filter = "s1p files (*.s1p)|*.s1p";
+                    a1.FilterIndex = 1;
+                    a1.FileName = "TracePM_" + Period_Continue.ToString() + "ms";
+                    if (a1.ShowDialog() == DialogResult.OK)
+                    { //save
+                        // The text is built before the dialog, so a cancelled dialog only discards it;
+                        // any exception in building or writing goes to the message box below.
+                        System.IO.File.WriteAllText(a1.FileName, StdTraceFile);
+                    }
                 }
             }
             catch (Exception e)

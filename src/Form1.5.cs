@@ -477,9 +477,10 @@ namespace USBpm
 
                 try
                 {
-                    PerformanceCounter pc;
-                    pc = new PerformanceCounter("Process", "ID Process", processName);
-                    if (pid == (int)pc.NextValue()) loop = false;
+                    using (PerformanceCounter pc = new PerformanceCounter("Process", "ID Process", processName))
+                    {
+                        if (pid == (int)pc.NextValue()) loop = false;
+                    }
                 }
                 catch (Exception)
                 { }

@@ -446,13 +446,15 @@ namespace USBpm
 
         private void SaveReport()
         {
-            SaveFileDialog dlg = new SaveFileDialog();
-            dlg.InitialDirectory = DefaultReportDir;
-            dlg.Filter = "pdf files (*.pdf)|*.pdf";
-            dlg.FileName = "ReportPM_" + DateTime.Now.ToString("yyyyMMdd_HHmmss");
-            if (dlg.ShowDialog() == DialogResult.OK)
+            using (SaveFileDialog dlg = new SaveFileDialog())
             {
-                WriteReport(dlg.FileName);
+                dlg.InitialDirectory = DefaultReportDir;
+                dlg.Filter = "pdf files (*.pdf)|*.pdf";
+                dlg.FileName = "ReportPM_" + DateTime.Now.ToString("yyyyMMdd_HHmmss");
+                if (dlg.ShowDialog() == DialogResult.OK)
+                {
+                    WriteReport(dlg.FileName);
+                }
             }
         }
 

@@ -697,6 +697,8 @@ namespace USBpm
             }
         }
 
+        private readonly object settingsSaveLock = new object();
+
         private void SwSettingsSave(string file)
         {
             try
@@ -738,7 +740,11 @@ namespace USBpm
                     cfg.Settings[mk + "MaxMin"].intValue = markers[i].MaxMinEnable;
                     SetBool(cfg, mk + "Track", markers[i].TrackEnable);
                 }
-                cfg.Save(Path.Combine(SettingsDirName, file));
+                // The PM thread (CloseUPM) and the UI thread (FormClosing) can both save on close.
+                lock (settingsSaveLock)
+                {
+                    cfg.Save(Path.Combine(SettingsDirName, file));
+                }
             }
             catch (Exception)
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -78,6 +79,69 @@ namespace USBpm.Tests
             }
         }
 
+        /// <summary>
+        /// The USB power meter armed for a single trigger capture, with the stream fed by hand.
+        /// </summary>
+        private static FormRig Armed(int preTrig, double level)
+        {
+            FormRig rig = new FormRig(show: false);
+            rig.Call("CreateMarkers");
+            rig.Call("LoadLanguage");
+            rig.Set("PMselect", 1);
+            rig.Set("ModeWork", 1);
+            rig.Get<IntParameter>("Trig_PreTrigIndex").UiVal = preTrig;
+            rig.Get<DoubleParameter>("TrigLevel").UiVal = level;
+            rig.Call("StartTrig");
+            rig.Set("PMThreadCurrentStatus", Enum.Parse(typeof(Form1).GetNestedType("PMThreadStatus"), "ReadPower"));
+            return rig;
+        }
+
+        /// <summary>Stream sample n of a rising ramp, in dBm: -60.00, -59.99, ...</summary>
+        private static double Ramp(int n)
+        {
+            return (n - 6000) / 100.0;
+        }
+
+        private static void FeedRamp(FormRig rig, int count)
+        {
+            for (int n = 0; n < count; n += 100)
+            {
+                string chunk = "";
+                for (int k = n; k < Math.Min(count, n + 100); k++)
+                {
+                    chunk += "MP" + (k - 6000).ToString("+0000;-0000") + ";";
+                }
+                rig.Call("Decode_StreamDati", chunk);
+            }
+        }
+
+        // The ring buffer holds 5009 samples; either capture is taken at sample 5209, so its first
+        // 301 samples come from the tail of the ring.
+        [Theory]
+        [InlineData(5, 4959)]
+        [InlineData(10, 5208)]
+        public void TriggerCaptureReadsAcrossTheRingEndAtAnyPreTrigger(int preTrig, int triggerSample)
+        {
+            using (FormRig rig = Armed(preTrig, Ramp(triggerSample) - 0.005))
+            {
+                FeedRamp(rig, 5400);
+                Assert.True(rig.Get<bool>("TrigEvent"));
+                Assert.Equal(Enumerable.Range(4708, 501).Select(Ramp), rig.Plot<double[]>("Ydata"));
+            }
+        }
+
+        [Fact]
+        public void PanningACaptureRightReadsEarlierSamplesAcrossTheRingEnd()
+        {
+            using (FormRig rig = Armed(5, Ramp(5359) - 0.005))
+            {
+                FeedRamp(rig, 5700);
+                Assert.Equal(Enumerable.Range(5108, 501).Select(Ramp), rig.Plot<double[]>("Ydata"));
+                rig.Call("MoveGraph", -150);
+                Assert.Equal(Enumerable.Range(4958, 501).Select(Ramp), rig.Plot<double[]>("Ydata"));
+            }
+        }
+
         [Fact]
         public void PollingModeFromSettingsReadsWithRp()
         {
@@ -87,6 +151,14 @@ namespace USBpm.Tests
                 rig.WaitFor(() => y[y.Length - 1] == -7.5 && y[y.Length - 2] == -7.5, "polled readings");
                 Assert.Equal("-7.50", rig.Text("lblPower"));
                 Assert.Equal(3, rig.Get<int>("ModeWork"));
+
+                // The sensor unplugged, a new frequency asks for the polling set-up again: the
+                // error shows and F12 still ends the PM thread.
+                Environment.SetEnvironmentVariable("USBPM_STUB_NODEVICE", "1");
+                rig.Key(Keys.F1);
+                rig.Enter("1000");
+                rig.WaitFor(() => rig.Get<Label>("lblError").Visible, "error label");
+                rig.Close();
             }
         }
 

@@ -197,6 +197,47 @@ namespace USBpm.Tests
             timer.Start();
         }
 
+        /// <summary>
+        /// Closes each message box as it opens and counts it; onBox, when given, gets the count
+        /// before the box closes.
+        /// </summary>
+        public sealed class MessageBoxes : IDisposable
+        {
+            private readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            private readonly System.Collections.Generic.List<Form> seen = new System.Collections.Generic.List<Form>();
+
+            public MessageBoxes(Action<int> onBox = null)
+            {
+                timer.Interval = 100;
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form box in new System.Collections.ArrayList(Application.OpenForms))
+                    {
+                        if (box.GetType().Name == "MessageBoxForm" && !seen.Contains(box))
+                        {
+                            seen.Add(box);
+                            if (onBox != null)
+                            {
+                                onBox(seen.Count);
+                            }
+                            box.Close();
+                        }
+                    }
+                };
+                timer.Start();
+            }
+
+            public int Count
+            {
+                get { return seen.Count; }
+            }
+
+            public void Dispose()
+            {
+                timer.Dispose();
+            }
+        }
+
         public string SoftText(int n)
         {
             DualFontButton b = Get<DualFontButton>("btn" + n);

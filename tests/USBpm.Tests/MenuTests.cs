@@ -74,6 +74,19 @@ namespace USBpm.Tests
 
                 rig.Call("plotterPM_MouseDown", plot, new MouseEventArgs(MouseButtons.Right, 1, left, 50, 0));
                 Assert.Equal(501, rig.Get<int>("PlotPointN"));
+
+                using (FormRig.MessageBoxes boxes = new FormRig.MessageBoxes())
+                {
+                    rig.Call("plotterPM_KeyDown", plot, new KeyEventArgs(Keys.ShiftKey | Keys.Shift));
+                    rig.Call("plotterPM_MouseDown", plot, new MouseEventArgs(MouseButtons.Left, 1, left - 40, 50, 0));
+                    rig.Call("plotterPM_MouseUp", plot, new MouseEventArgs(MouseButtons.Left, 1, left + width / 4, 60, 0));
+                    rig.Pump(300);
+                    Assert.Equal(0, boxes.Count);
+                }
+                n = rig.Get<int>("PlotPointN");
+                Assert.InRange(n, 140, 160);
+                Assert.Equal(0, rig.Get<int>("StartPointZoom"));
+                Assert.Equal(capture[0].Take(n), rig.Plot<double[]>("Ydata"));
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -17,6 +18,28 @@ namespace USBpm.Tests
                 Assert.Equal("Frequency|3000.000MHz", rig.SoftText(1));
                 double[] y = rig.Plot<double[]>("Ydata");
                 rig.WaitFor(() => y[y.Length - 1] == -7 && y[y.Length - 2] == -12.5, "trace scrolled");
+            }
+        }
+
+        [Fact]
+        public void UsbPowerMeterUnpluggedRightAfterOpeningShowsErrorAndCloses()
+        {
+            using (FormRig rig = new FormRig(settingsXml: FormRig.Settings("Language", "ENG", "PMselect", "1"), show: false))
+            {
+                Thread unplug = new Thread(() =>
+                {
+                    FTD2XX_NET.FTDI device = null;
+                    while (device == null || !device.IsOpen)
+                    {
+                        device = rig.Get<FTD2XX_NET.FTDI>("myFtdiDevice");
+                    }
+                    Environment.SetEnvironmentVariable("USBPM_STUB_NODEVICE", "1");
+                });
+                unplug.IsBackground = true;
+                unplug.Start();
+                rig.Form.Show();
+                rig.WaitFor(() => rig.Get<Label>("lblError").Visible, "error label");
+                rig.Close();
             }
         }
 

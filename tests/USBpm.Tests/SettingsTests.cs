@@ -96,6 +96,22 @@ namespace USBpm.Tests
         }
 
         [Fact]
+        public void PresetFileThatCanNeitherBeReadNorWrittenGivesOneErrorAndStarts()
+        {
+            string home = Path.Combine(Path.GetTempPath(), "usbpm-test-" + Guid.NewGuid().ToString("N"));
+            string preset = Path.Combine(home, "Rensara", "USBpm", "PresetPM.xml");
+            Directory.CreateDirectory(preset);
+            // A second box means the defaults are being saved again; the folder is then removed so
+            // that a load that keeps retrying can end.
+            using (FormRig.MessageBoxes boxes = new FormRig.MessageBoxes(n => { if (n == 2) Directory.Delete(preset); }))
+            using (FormRig rig = new FormRig(home: home))
+            {
+                Assert.Equal(1, boxes.Count);
+                rig.WaitFor(() => rig.Text("lblPower") == "-20.00", "a reading");
+            }
+        }
+
+        [Fact]
         public void ReportHoldsHeaderMinAvgMaxAndOneRowPerMarker()
         {
             using (FormRig rig = FormRig.UsbPowerMeter("-20"))
