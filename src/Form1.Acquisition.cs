@@ -14,8 +14,8 @@ namespace USBpm
 
         public event EventHandler DataReceived
         {
-            add { h += value; }
-            remove { h -= value; }
+            add { dataReceivedHandler += value; }
+            remove { dataReceivedHandler -= value; }
         }
 
         #region Form1 / UI / form methods and events
@@ -166,32 +166,32 @@ namespace USBpm
 
         #region events menu
 
-        private void startToolStripMenuItem_Click(object sender, EventArgs e)
+        private void modeToolStripMenuItem_Click(object sender, EventArgs e)
         {
             LoadMenuFreq(1);
         }
 
-        private void scaleToolStripMenuItem_Click(object sender, EventArgs e)
+        private void traceToolStripMenuItem_Click(object sender, EventArgs e)
         {
             LoadMenuTrace(0);
         }
 
-        private void setupToolStripMenuItem_Click(object sender, EventArgs e)
+        private void utilityToolStripMenuItem_Click(object sender, EventArgs e)
         {
             LoadMenuUtility(0);
         }
 
-        private void markersToolStripMenuItem_Click(object sender, EventArgs e)
+        private void setupToolStripMenuItem_Click(object sender, EventArgs e)
         {
             LoadMenuSetup(0);
         }
 
-        private void languageToolStripMenuItem_Click(object sender, EventArgs e)
+        private void mkToolStripMenuItem_Click(object sender, EventArgs e)
         {
             LoadMenuNormalMarker_1();
         }
 
-        private void lANGUAGEToolStripMenuItem1_Click(object sender, EventArgs e)
+        private void langToolStripMenuItem1_Click(object sender, EventArgs e)
         {
             LoadMenuLanguage();
         }
@@ -280,11 +280,9 @@ namespace USBpm
         #region key down enter
         private void Form1_KeyDown(object sender, KeyEventArgs e)
         {
-            int kk = e.KeyValue;
-
             // Enter commits the current menu entry. When the edit box has text, focus returns to
             // it with the text selected, ready for the next value.
-            if (kk == 13) //enter(13)
+            if (e.KeyCode == Keys.Enter)
             {
                 CurrentMenu.EnterFunction((double)1);
                 if (txtParamEdit.Text != "")

@@ -83,37 +83,37 @@ namespace USBpm
             // 
             this.modeToolStripMenuItem.Name = "modeToolStripMenuItem";
             this.modeToolStripMenuItem.Text = "F1 Mode";
-            this.modeToolStripMenuItem.Click += new System.EventHandler(this.startToolStripMenuItem_Click);
+            this.modeToolStripMenuItem.Click += new System.EventHandler(this.modeToolStripMenuItem_Click);
             // 
             // traceToolStripMenuItem
             // 
             this.traceToolStripMenuItem.Name = "traceToolStripMenuItem";
             this.traceToolStripMenuItem.Text = "F2 Trace";
-            this.traceToolStripMenuItem.Click += new System.EventHandler(this.scaleToolStripMenuItem_Click);
+            this.traceToolStripMenuItem.Click += new System.EventHandler(this.traceToolStripMenuItem_Click);
             // 
             // utilityToolStripMenuItem
             // 
             this.utilityToolStripMenuItem.Name = "utilityToolStripMenuItem";
             this.utilityToolStripMenuItem.Text = "F3 Utility";
-            this.utilityToolStripMenuItem.Click += new System.EventHandler(this.setupToolStripMenuItem_Click);
+            this.utilityToolStripMenuItem.Click += new System.EventHandler(this.utilityToolStripMenuItem_Click);
             // 
             // setupToolStripMenuItem
             // 
             this.setupToolStripMenuItem.Name = "setupToolStripMenuItem";
             this.setupToolStripMenuItem.Text = "F4 Setup";
-            this.setupToolStripMenuItem.Click += new System.EventHandler(this.markersToolStripMenuItem_Click);
+            this.setupToolStripMenuItem.Click += new System.EventHandler(this.setupToolStripMenuItem_Click);
             // 
             // mkToolStripMenuItem
             // 
             this.mkToolStripMenuItem.Name = "mkToolStripMenuItem";
             this.mkToolStripMenuItem.Text = "F5 Marker";
-            this.mkToolStripMenuItem.Click += new System.EventHandler(this.languageToolStripMenuItem_Click);
+            this.mkToolStripMenuItem.Click += new System.EventHandler(this.mkToolStripMenuItem_Click);
             // 
             // langToolStripMenuItem1
             // 
             this.langToolStripMenuItem1.Name = "langToolStripMenuItem1";
             this.langToolStripMenuItem1.Text = "F6 Lang";
-            this.langToolStripMenuItem1.Click += new System.EventHandler(this.lANGUAGEToolStripMenuItem1_Click);
+            this.langToolStripMenuItem1.Click += new System.EventHandler(this.langToolStripMenuItem1_Click);
             this.langToolStripMenuItem1.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.eNGToolStripMenuItem,
             this.iTAToolStripMenuItem,

@@ -503,7 +503,7 @@ namespace USBpm
 			CoreCount = Environment.ProcessorCount;
 
 			// Get PerformanceCounter for this process
-			VNACpuCounter = new PerformanceCounter("Process", "% Processor Time", ObtainProcessName());
+			ProcessCpuCounter = new PerformanceCounter("Process", "% Processor Time", ObtainProcessName());
 
             // Performance counter for all cores combined
             TotalCpuCounter = new PerformanceCounter("Processor", "% Processor Time", "_Total");
@@ -527,16 +527,16 @@ namespace USBpm
 			if (PerfCounterOk)
 			{
                 string tcpu;
-                string vnafactor;
+                string processfactor;
 
                 // Get percentual load of all cores - combine it
                 float vf = TotalCpuCounter.NextValue();
                 tcpu     = vf.ToString("##0.0") + "%";
 
 				// Get percentual load for this application normalized to all cores
-				vnafactor = (VNACpuCounter.NextValue() / CoreCount).ToString("##0.0") + "%";
+				processfactor = (ProcessCpuCounter.NextValue() / CoreCount).ToString("##0.0") + "%";
 
-				lblCpu.Text = string.Format("CPU: {0}/{1}", vnafactor, tcpu);
+				lblCpu.Text = string.Format("CPU: {0}/{1}", processfactor, tcpu);
 			}
 			else
 			{

@@ -65,10 +65,10 @@ namespace USBpm
                 // as comments and not data.
                 string StdTraceFile = "!Rensara ," + SerialPortName + Environment.NewLine;
                 
-                DateTime a = DateTime.Now;
+                DateTime now = DateTime.Now;
 
-				StdTraceFile += "!Date: " + a.Year.ToString() + "/" + a.Month.ToString("00") + "/" + a.Day  .ToString("00") + ", "  +
-				                            a.Hour.ToString("00") + ":" + a.Minute.ToString("00") + ":" + a.Second.ToString("00") + Environment.NewLine;
+				StdTraceFile += "!Date: " + now.Year.ToString() + "/" + now.Month.ToString("00") + "/" + now.Day.ToString("00") + ", "  +
+				                            now.Hour.ToString("00") + ":" + now.Minute.ToString("00") + ":" + now.Second.ToString("00") + Environment.NewLine;
                 
 
                     StdTraceFile += "# " + Period_Continue.ToString() + "ms " + PlotPointN.ToString() + "point" + Environment.NewLine;
@@ -90,17 +90,17 @@ namespace USBpm
                     }
 
  
-                using (SaveFileDialog a1 = new SaveFileDialog())
+                using (SaveFileDialog dlg = new SaveFileDialog())
                 {
-                    a1.InitialDirectory = DefaultTraceDir;
-                    a1.Filter = "s1p files (*.s1p)|*.s1p";
-                    a1.FilterIndex = 1;
-                    a1.FileName = "TracePM_" + Period_Continue.ToString() + "ms";
-                    if (a1.ShowDialog() == DialogResult.OK)
+                    dlg.InitialDirectory = DefaultTraceDir;
+                    dlg.Filter = "s1p files (*.s1p)|*.s1p";
+                    dlg.FilterIndex = 1;
+                    dlg.FileName = "TracePM_" + Period_Continue.ToString() + "ms";
+                    if (dlg.ShowDialog() == DialogResult.OK)
                     { //save
                         // The text is built before the dialog, so a cancelled dialog only discards it;
                         // any exception in building or writing goes to the message box below.
-                        System.IO.File.WriteAllText(a1.FileName, StdTraceFile);
+                        System.IO.File.WriteAllText(dlg.FileName, StdTraceFile);
                     }
                 }
             }

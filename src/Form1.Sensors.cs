@@ -390,7 +390,7 @@ namespace USBpm
                 catch (Exception)
                 {
                 }
-                EventHandler handler = h;
+                EventHandler handler = dataReceivedHandler;
                 if (handler != null)
                 {
                     handler(this, EventArgs.Empty);

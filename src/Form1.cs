@@ -297,7 +297,7 @@ namespace USBpm
         #endregion
 
         #region [VAR UI] Parte gestione Clock Time
-        System.EventHandler h;
+        System.EventHandler dataReceivedHandler;
         #endregion
         #region Threading
         public EventWaitHandle evHandle;
@@ -390,7 +390,7 @@ namespace USBpm
         private System.Windows.Forms.Timer timer2;
         private System.Windows.Forms.Timer timer1;
         private System.Diagnostics.PerformanceCounter TotalCpuCounter;
-        private System.Diagnostics.PerformanceCounter VNACpuCounter;
+        private System.Diagnostics.PerformanceCounter ProcessCpuCounter;
         private int CoreCount;
 
         /// <summary>
