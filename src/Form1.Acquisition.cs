@@ -305,7 +305,7 @@ namespace USBpm
         private void timer1_Tick(object sender, EventArgs e)
         {
             // The min/avg/max labels are driven from here only for sensor family 1.
-            if (PMselect != 1)
+            if (PMselect != USB_POWERMETER)
                 return;
 
             SetMksInMainLoop();
@@ -326,7 +326,7 @@ namespace USBpm
                 }
                 else
                 {
-                    valueText = PWRmin.ToString("+##0.00;-##0.00;+##0.00");
+                    valueText = PWRmin.ToString(AMPL_DB_FORMAT);
                 }
                 DisplaylblMinCb(valueText, valueFormat);
             }
@@ -345,7 +345,7 @@ namespace USBpm
                 }
                 else
                 {
-                    valueText = PWRavg.ToString("+##0.00;-##0.00;+##0.00");
+                    valueText = PWRavg.ToString(AMPL_DB_FORMAT);
                 }
                 DisplaylblAVGCb(valueText, valueFormat);
             }
@@ -364,14 +364,14 @@ namespace USBpm
                 }
                 else
                 {
-                    valueText = PWRmax.ToString("+##0.00;-##0.00;+##0.00");
+                    valueText = PWRmax.ToString(AMPL_DB_FORMAT);
                 }
                 DisplaylblMaxCb(valueText, valueFormat);
             }
 
             // The plot is refreshed here in free-running mode only. Trigger modes refresh when a
             // capture completes.
-            if (ModeWork == 0)
+            if (ModeWork == MODE_CONTINUE)
             {
                 RefreshPlotCb();
             }
@@ -387,12 +387,12 @@ namespace USBpm
             {
                 switch (ModeWork)
                 {
-                    case 0:
-                    case 1:
-                    case 2:
+                    case MODE_CONTINUE:
+                    case MODE_SINGLE:
+                    case MODE_NORMAL:
                         Decode_StreamDati(indata);
                         break;
-                    case 3:
+                    case MODE_READ_PM:
                         DecodeUSB_PM_Cmd(indata);
                         break;
                 }
@@ -497,7 +497,7 @@ namespace USBpm
 
                     // ModeWork 1 captures a single trigger, 2 re-arms after each capture, and 0 is
                     // free-running.
-                    if (ModeWork == 2 || ModeWork == 1)
+                    if (ModeWork == MODE_NORMAL || ModeWork == MODE_SINGLE)
                     {
                         if (!TriggerFind)
                         {
@@ -585,7 +585,7 @@ namespace USBpm
                                 // In repeating mode the other half of the double buffer is
                                 // selected and reset, so the next capture does not overwrite the
                                 // one just shown.
-                                if (ModeWork == 2)
+                                if (ModeWork == MODE_NORMAL)
                                 {
                                     WhaitNewTrig = true;
                                     TriggerFind = false;
@@ -620,7 +620,7 @@ namespace USBpm
 
                     // Only free-running mode feeds samples straight to the plot. Trigger modes
                     // plot only the captured block.
-                    if (ModeWork == 0)
+                    if (ModeWork == MODE_CONTINUE)
                     {
                         if (TracePwrUnitsVector == TracePwrUnits.dBm || TracePwrUnitsVector == TracePwrUnits.dB)
                         {
@@ -766,7 +766,7 @@ namespace USBpm
                 {
                     switch (PMselect)
                     {
-                        case 0:
+                        case MINICIRCUIT:
                             switch (PMThreadCurrentStatus)
                             {
                                 case PMThreadStatus.Init:
@@ -872,7 +872,7 @@ namespace USBpm
                             }
                             break;
 
-                        case 1:
+                        case USB_POWERMETER:
                             // While the COM port is being changed, every state except closing is
                             // paused.
                             if (changingCOM && PMThreadCurrentStatus != PMThreadStatus.CloseSerialSM)
@@ -958,7 +958,7 @@ namespace USBpm
                                         // Mode 3 polls: the stream stays off, and ReadPower sends
                                         // "RP;" on each pass. The stream-off waits end too when a
                                         // close request or a failed write changes the state.
-                                        case 3:
+                                        case MODE_READ_PM:
                                             StreamDatiActive = true;
                                             while (StreamDatiActive && PMThreadCurrentStatus == PMThreadStatus.ReadPower)
                                             {
@@ -974,9 +974,9 @@ namespace USBpm
                                             PMThreadCurrentStatus = PMThreadStatus.ReadPower;
                                             break;
 
-                                        case 0:
-                                        case 1:
-                                        case 2:
+                                        case MODE_CONTINUE:
+                                        case MODE_SINGLE:
+                                        case MODE_NORMAL:
                                             DisplayInfosampling(Period_Continue.ToString());
                                             // Unlike mode 3, StreamDatiActive is not forced to
                                             // true here, so this loop runs only if the stream is
@@ -1000,7 +1000,7 @@ namespace USBpm
                                     break;
 
                                 case PMThreadStatus.ReadPower:
-                                    if (ModeWork == 3)
+                                    if (ModeWork == MODE_READ_PM)
                                     {
                                         SendWrCommand("RP;");
                                     }
@@ -1058,11 +1058,11 @@ namespace USBpm
             }
 
             // The device is released only after the loop ends, on this same thread.
-            if (PMselect == 0)
+            if (PMselect == MINICIRCUIT)
             {
                 PowerMeter.CloseConnection();
             }
-            else if (PMselect == 1)
+            else if (PMselect == USB_POWERMETER)
             {
                 StopCOM();
             }
@@ -1121,7 +1121,7 @@ namespace USBpm
         /// <summary>
         /// defaults for "Alt" clicks on the associated UI Controls
         /// </summary>
-        private DoubleParameter OffsetPWR = new DoubleParameter(0, 0, 1, 100.0, -100.0, 1, 1);
+        private DoubleParameter OffsetPWR = new DoubleParameter(Offset_dBm_Default, Offset_dBm_Default, 1, 100.0, -100.0, 1, 1);
         private DoubleParameter Relative = new DoubleParameter(0, 0, 1, 100.0, -100.0, 1, 1);
         private String SerialPortName = "";
         private bool StreamDatiActive = true;
@@ -1129,7 +1129,7 @@ namespace USBpm
         /// <summary>
         /// defaults for "Alt" clicks on the associated UI Controls
         /// </summary>
-        private DoubleParameter MeasuringFrequency = new DoubleParameter(3000, 3000, 1, 4000.0, 0.009, 100, 0.000001);
+        private DoubleParameter MeasuringFrequency = new DoubleParameter(MeasuringFrequencyDefault, MeasuringFrequencyDefault, 1, MaxFreq, MinFreq, 100, 0.000001);
 
         // -------Preset values
         /// <summary>
@@ -1138,9 +1138,9 @@ namespace USBpm
         // -------Preset values
         private DoubleParameter[] PointPerDiv =
         {
-            new DoubleParameter(5,5,1, 50, 0.1,10,0.1),
-            new DoubleParameter(10,10,1, 1000, 0.001,100,0.0001),
-            new DoubleParameter(5,5,1, 5, 1,50,0.1)
+            new DoubleParameter(PointPerDiv_dBm_Default,PointPerDiv_dBm_Default,1, Scale_dBm_Max, Scale_dBm_Min,10,0.1),
+            new DoubleParameter(PointPerDiv_mW_Default,PointPerDiv_mW_Default,1, Scale_mW_Max, Scale_mW_Min,100,0.0001),
+            new DoubleParameter(PointPerDiv_W_Default,PointPerDiv_W_Default,1, Scale_W_Max, Scale_W_Min,50,0.1)
         };
 
         // -------Preset values
@@ -1150,9 +1150,9 @@ namespace USBpm
 
         private DoubleParameter[] RefLevel =
         {
-            new DoubleParameter(20,20,1, 100.0, RefLevel_dBm_Min,10,0.1),
-            new DoubleParameter(100,100,1, 1000, 0,10,0.1),
-            new DoubleParameter(0,0,1, 50, 0,10,0.1)
+            new DoubleParameter(RefLevel_dBm_Default,RefLevel_dBm_Default,1, RefLevel_dBm_Max, RefLevel_dBm_Min,10,0.1),
+            new DoubleParameter(RefLevel_mW_Default,RefLevel_mW_Default,1, RefLevel_mW_Max, RefLevel_mW_Min,10,0.1),
+            new DoubleParameter(RefLevel_W_Default,RefLevel_W_Default,1, RefLevel_W_Max, RefLevel_W_Min,10,0.1)
         };
 
         // -------Preset values
@@ -1161,22 +1161,22 @@ namespace USBpm
         /// </summary>
         private DoubleParameter[] RefPosition =
         {
-            new DoubleParameter(10,10,1, 10, 0,1,1),
-            new DoubleParameter(0,0,1, 10, 0,1,1),
-            new DoubleParameter(0,0,1, 10, 0,1,1)
+            new DoubleParameter(RefPosition_dBm_Default,RefPosition_dBm_Default,1, RefPositionMax, RefPositionMin,1,1),
+            new DoubleParameter(RefPosition_mW_Default,RefPosition_mW_Default,1, RefPositionMax, RefPositionMin,1,1),
+            new DoubleParameter(RefPosition_W_Default,RefPosition_W_Default,1, RefPositionMax, RefPositionMin,1,1)
         };
 
         // -------Preset values
-        private int PlotPointN = 501;
+        private int PlotPointN = NPOINT;
         /// <summary>
-        /// Used for sampling settings that the shown code does not read.
+        /// Sampling frequency in Hz and samples per plotted point.
         /// </summary>
         private int Freq_Sampling_Continue = 100000;
         private int NSample_Continue = 200;
         /// <summary>
         /// defaults for "Alt" clicks on the associated UI Controls
         /// </summary>
-        private DoubleParameter TrigLevel = new DoubleParameter(-30.0, -30, 1, 100.0, -100.0, 1, 1);
+        private DoubleParameter TrigLevel = new DoubleParameter(Trig_dBm_Default, Trig_dBm_Default, 1, 100.0, -100.0, 1, 1);
         /// <summary>
         /// Pre-trigger setting from 0 to 10. The post-trigger countdown scales with 10 minus this
         /// value.
@@ -1218,7 +1218,7 @@ namespace USBpm
         private bool TrigStart = true;
 
         #region Marker Menu
-        public Marker[] markers = new Marker[8];
+        public Marker[] markers = new Marker[MARKER_PER_TRACE];
         #endregion
         private String DefaultPresetDir = "";
 

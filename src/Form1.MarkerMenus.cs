@@ -60,7 +60,7 @@ namespace USBpm
         private void debugFunction()
         {
             String dispDebugMK = "";
-            for (int j = 0; j < 8; j++)
+            for (int j = 0; j < MARKER_PER_TRACE; j++)
             {
                 dispDebugMK += j + ": ";
                 dispDebugMK += resourceManager.GetString("MKenab") + markers[j].Enabled.ToString();
@@ -218,10 +218,10 @@ namespace USBpm
                 }
                 // Wraps around the eight markers: stepping up from 8 gives 1 and stepping down
                 // from 1 gives 8.
-                if (SelectedMarker > 8) SelectedMarker = 1;
-                if (SelectedMarker < 1) SelectedMarker = 8;
+                if (SelectedMarker > MARKER_PER_TRACE) SelectedMarker = 1;
+                if (SelectedMarker < 1) SelectedMarker = MARKER_PER_TRACE;
                 Cont++;
-            } while (!markers[SelectedMarker - 1].Enabled && Cont < 8);
+            } while (!markers[SelectedMarker - 1].Enabled && Cont < MARKER_PER_TRACE);
             DeselectAllMarkers();
             markers[SelectedMarker - 1].Selected = true;
             LoadMkMenuCb(SelectedMarker);

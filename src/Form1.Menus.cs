@@ -21,7 +21,7 @@ namespace USBpm
 			// row, in marker order.
 			for (int i = 0; i < 1; i++)
 			{
-				for (int k = 0; k < 8; k++)
+				for (int k = 0; k < MARKER_PER_TRACE; k++)
 				{
 					// Assumes markers holds at least eight entries; fewer would throw an index
 					// exception.
@@ -38,7 +38,7 @@ namespace USBpm
 						{
 							// The sign is always shown, zero included, with two decimals; the
 							// units text passed in by the caller is appended.
-							levelMk = string.Format("{0}{1}", mk.OrdinateValue.Real.ToString("+##0.00;-##0.00;+##0.00"), format);
+							levelMk = string.Format("{0}{1}", mk.OrdinateValue.Real.ToString(AMPL_FORMAT_MARKER), format);
 						}
 						list.Add(new ReportPM(true, false, false, false, nameMk, freqMk, sampleMk, levelMk));
 					}
@@ -72,9 +72,9 @@ namespace USBpm
                 
 
                     StdTraceFile += "# " + Period_Continue.ToString() + "ms " + PlotPointN.ToString() + "point" + Environment.NewLine;
-                    // Sample rate shown in the header is the continuous sampling frequency divided
-                    // by CONSTTimeout.
-                    double FS = Freq_Sampling_Continue / CONSTTimeout;
+                    // The header shows the sampling frequency in kHz; the integer division drops
+                    // any fraction.
+                    double FS = Freq_Sampling_Continue / 1000;
                     StdTraceFile += "# " + string.Format(STR_FMT__FREQSAMPLEING,FS.ToString(TO_STR__FREQSAMPLEING)) + " " + string.Format(STR_FMT__POINTSAMPLE,NSample_Continue.ToString()) + Environment.NewLine;
                     StdTraceFile += "# " + string.Format("{0}MHz", MeasuringFrequency.UiVal.ToString(FREQ_FORMAT)) + Environment.NewLine;
 
@@ -250,7 +250,7 @@ namespace USBpm
         string LoadLabelModeWork()
         {
             string txt = "";
-            if (PMselect == 1)
+            if (PMselect == USB_POWERMETER)
             {
                 txt = resourceManager.GetString("menuFreq_modework");
             }
@@ -259,26 +259,26 @@ namespace USBpm
         string LoadLabelModeWorkType(int type)
         {
             string txt = "";
-            if (PMselect == 1)
+            if (PMselect == USB_POWERMETER)
             {
                 switch (type)
                 {
-                    case 0:
+                    case MODE_CONTINUE:
                         {
                             txt = resourceManager.GetString("menuFreq_Continue");
                         }
                         break;
-                    case 1:
+                    case MODE_SINGLE:
                         {
                             txt = resourceManager.GetString("menuFreq_single");
                         }
                         break;
-                    case 2:
+                    case MODE_NORMAL:
                         {
                             txt = resourceManager.GetString("menuFreq_normal");
                         }
                         break;
-                    case 3:
+                    case MODE_READ_PM:
                         {
                             txt = resourceManager.GetString("menuFreq_ReadS");
                         }
@@ -291,13 +291,13 @@ namespace USBpm
         string LoadLabelModeWorkTypeOnOff(int type)
         {
             string txt = "";
-            if (PMselect == 1)
+            if (PMselect == USB_POWERMETER)
             {
                 // ON is shown only for the button whose index matches the current ModeWork, so
                 // exactly one mode shows as on.
                 if (type == ModeWork)
                 {
-                    txt = resourceManager.GetString(STR_MARKER_ON);
+                    txt = resourceManager.GetString("ON");
                 }
                 else
                 {
@@ -309,11 +309,11 @@ namespace USBpm
         string LoadLabelStart()
         {
             string txt = "";
-            if (PMselect == 1)
+            if (PMselect == USB_POWERMETER)
             {
                 // Start/Stop labels are present only for single and triggered modes; continuous
                 // mode gets an empty button.
-                if ((ModeWork == 2) || (ModeWork == 1))
+                if ((ModeWork == MODE_NORMAL) || (ModeWork == MODE_SINGLE))
                 {
                     txt = resourceManager.GetString("START");
                 }
@@ -323,9 +323,9 @@ namespace USBpm
         string LoadLabelStop()
         {
             string txt = "";
-            if (PMselect == 1)
+            if (PMselect == USB_POWERMETER)
             {
-                if ((ModeWork == 2) || (ModeWork == 1))
+                if ((ModeWork == MODE_NORMAL) || (ModeWork == MODE_SINGLE))
                 {
                     txt = resourceManager.GetString("STOP");
                 }
@@ -337,9 +337,9 @@ namespace USBpm
             labelMM.Text = resourceManager.GetString("FREQUENCY");
 			
             CurrentMenu = new Menu(resourceManager.GetString("Frequency_low"), string.Format("{0}MHz", MeasuringFrequency.UiVal.ToString(FREQ_FORMAT)),
-                                   LoadLabelModeWorkType(0), LoadLabelModeWorkTypeOnOff(0),
-                                   LoadLabelModeWorkType(1), LoadLabelModeWorkTypeOnOff(1),
-                                   LoadLabelModeWorkType(2), LoadLabelModeWorkTypeOnOff(2),
+                                   LoadLabelModeWorkType(MODE_CONTINUE), LoadLabelModeWorkTypeOnOff(MODE_CONTINUE),
+                                   LoadLabelModeWorkType(MODE_SINGLE), LoadLabelModeWorkTypeOnOff(MODE_SINGLE),
+                                   LoadLabelModeWorkType(MODE_NORMAL), LoadLabelModeWorkTypeOnOff(MODE_NORMAL),
                                    TrigStart==true?LoadLabelStop():LoadLabelStart(), "",
                                    TrigEvent== true?"Zoom": "", "",
                                    MenuFreqButton, MenuFreqButton, MenuFreqButton,
@@ -427,11 +427,11 @@ namespace USBpm
                         {
                             // Continuous mode: trigger view and zoom are turned off and the plot
                             // buffers are cleared before the plot is reinitialised.
-                            ModeWork = 0;
+                            ModeWork = MODE_CONTINUE;
 
 
                             lblParamName.Text = LoadLabelModeWork();
-                            txtParamEdit.Text = LoadLabelModeWorkType(0);
+                            txtParamEdit.Text = LoadLabelModeWorkType(MODE_CONTINUE);
                             PMThreadCurrentStatus = PMThreadStatus.SetPowerMeterParameter;
                           
                             LoadMenuFreq(0);
@@ -471,11 +471,11 @@ namespace USBpm
                     {
 
                         {
-                            ModeWork = 1;
+                            ModeWork = MODE_SINGLE;
 
 
                             lblParamName.Text = LoadLabelModeWork();
-                            txtParamEdit.Text = LoadLabelModeWorkType(1);
+                            txtParamEdit.Text = LoadLabelModeWorkType(MODE_SINGLE);
                             PMThreadCurrentStatus = PMThreadStatus.WaitStartRead;
 
 							// The plot is reset before StartTrig so that the armed capture draws
@@ -497,11 +497,11 @@ namespace USBpm
                     {
                         {
 
-                            ModeWork = 2;
+                            ModeWork = MODE_NORMAL;
 
 
                             lblParamName.Text = LoadLabelModeWork();
-                            txtParamEdit.Text = LoadLabelModeWorkType(2);
+                            txtParamEdit.Text = LoadLabelModeWorkType(MODE_NORMAL);
                             PMThreadCurrentStatus = PMThreadStatus.WaitStartRead;
 							InitPlot();
                             LoadMenuFreq(0);	
@@ -555,10 +555,10 @@ namespace USBpm
 		{
            // Only meter type 1 in single (1) or triggered (2) mode arms a capture; in other cases
            // nothing changes.
-           if (PMselect == 1)
+           if (PMselect == USB_POWERMETER)
                 {
 
-                    if ((ModeWork == 2) || (ModeWork == 1))
+                    if ((ModeWork == MODE_NORMAL) || (ModeWork == MODE_SINGLE))
                     {
 						// Current statistics start at -1000 and the "Old" copies at -1001, so the
 						// first comparison after a start always sees a change and redraws the
@@ -629,10 +629,10 @@ namespace USBpm
 		/// </summary>
 		void StopTrig()
 		{
-            if (PMselect == 1)
+            if (PMselect == USB_POWERMETER)
             {
 
-                if ((ModeWork == 2) || (ModeWork == 1))
+                if ((ModeWork == MODE_NORMAL) || (ModeWork == MODE_SINGLE))
                 {
 					// Stopping hands the captured memory to the analysis state; zoom is allowed
 					// only if a trigger event was actually found.
@@ -844,7 +844,7 @@ namespace USBpm
             CurrentMenu = new Menu(GetFormatName(TracePwrUnits.dBm), "",
                                     GetFormatName(TracePwrUnits.mWatt), "",
                                     GetFormatName(TracePwrUnits.Watt), "",
-                                    "Auto W/mW", AutoSetWscale ? STR_MARKER_ON :"OFF",
+                                    "Auto W/mW", AutoSetWscale ? "ON" : "OFF",
                                     
                                     "", "",
                                     resourceManager.GetString("MenuBack"), "", MenuFormatButton, MenuFormatButton, MenuFormatButton,
@@ -883,7 +883,7 @@ namespace USBpm
                         
                         // Only meter type 0 needs the device reprogrammed when units change; type
                         // 1 just redraws.
-                        if (PMselect == 0)
+                        if (PMselect == MINICIRCUIT)
                         {
 
 					
@@ -906,7 +906,7 @@ namespace USBpm
 
 						}                      
 						
-						if (PMselect == 0)
+						if (PMselect == MINICIRCUIT)
                         {
                         PMThreadCurrentStatus = PMThreadStatus.SetPowerMeterParameter;
                     }
@@ -927,7 +927,7 @@ namespace USBpm
 							case TracePwrUnits.Watt : DisplayMeasUnitsCb("W");break;
 
 						}                      
-						if (PMselect == 0)
+						if (PMselect == MINICIRCUIT)
                         {
                         PMThreadCurrentStatus = PMThreadStatus.SetPowerMeterParameter;
                     }
@@ -976,10 +976,10 @@ namespace USBpm
 
 			CurrentMenu = new Menu(resourceManager.GetString("Units"), GetFormatName(TracePwrUnitsVector),
                                             resourceManager.GetString("Scale_low"), "",
-                                            PMselect==1?resourceManager.GetString("Offset"):"", PMselect == 1 ? OffsetPWR.UiVal.ToString("0.00") + "dB" : "",
-											PMselect==1?resourceManager.GetString("REFSettings"):"", PMselect == 1 ? Relative.UiVal.ToString("0.00") + "dBm" : "",
-											PMselect==1? resourceManager.GetString("MemToREF"):"", "",
-                                            PMselect == 1 ? resourceManager.GetString("ABS_REL") : "", PMselect == 1 ? RelativeEnabled ? "REL" : "ABS" : "",
+                                            PMselect==USB_POWERMETER?resourceManager.GetString("Offset"):"", PMselect == USB_POWERMETER ? OffsetPWR.UiVal.ToString("0.00") + "dB" : "",
+											PMselect==USB_POWERMETER?resourceManager.GetString("REFSettings"):"", PMselect == USB_POWERMETER ? Relative.UiVal.ToString("0.00") + "dBm" : "",
+											PMselect==USB_POWERMETER? resourceManager.GetString("MemToREF"):"", "",
+                                            PMselect == USB_POWERMETER ? resourceManager.GetString("ABS_REL") : "", PMselect == USB_POWERMETER ? RelativeEnabled ? "REL" : "ABS" : "",
                                             MenuTraceButton, MenuTraceButton, MenuTraceButton,
                                             MenuTraceButton, MenuTraceButton, MenuTraceButton, Fnull, Fnull,
                                             Fnull, Fnull, Fnull, Fnull,
@@ -1013,7 +1013,7 @@ namespace USBpm
 					LoadMenuScale(1);
 					break;
 				case 3: {
-						   if (PMselect == 1)
+						   if (PMselect == USB_POWERMETER)
 						   {
 							   lblParamName.Text = resourceManager.GetString("Offset");
 							   txtParamEdit.Text = string.Format(STR_OFF, OffsetPWR.UiVal.ToString("0.00"));
@@ -1027,7 +1027,7 @@ namespace USBpm
 					   break;
                 case 4: 
 					{
-						   if (PMselect == 1)
+						   if (PMselect == USB_POWERMETER)
 						   {
 							   lblParamName.Text = resourceManager.GetString("Relative");
 							   txtParamEdit.Text = string.Format(STR_OFF, Relative.UiVal.ToString("0.00"));
@@ -1042,7 +1042,7 @@ namespace USBpm
                 case 5: 
 					{
 						
-						if (PMselect == 1)
+						if (PMselect == USB_POWERMETER)
 						{
 							lblParamName.Text = resourceManager.GetString("Relative");
 							// The reference is taken from the last plotted point, the newest
@@ -1055,7 +1055,7 @@ namespace USBpm
 					}
 					break;
 		        case 6:{
-						   if (PMselect == 1)
+						   if (PMselect == USB_POWERMETER)
 						   {
 							   // REL switches the display to dB relative to the reference; going
 							   // back to ABS always returns to dBm and not to any earlier linear

@@ -34,7 +34,7 @@ namespace USBpm
 				{
 					str = "HIGH";
 				}
-				else if (Pwr > Scale_dBm_Min)
+				else if (Pwr > 0.1)
 				{
 					str = Pwr.ToString(AMPL_MWATT1_FORMAT);
 				}
@@ -45,7 +45,7 @@ namespace USBpm
 			}
 			else if (this.TracePwrUnitsVector == TracePwrUnits.Watt)
 			{
-				if (Pwr < Scale_dBm_Min)
+				if (Pwr < 0.1)
 				{
 					str = "LOW";
 					Pwr /= 1000.0;
@@ -169,7 +169,7 @@ namespace USBpm
             // Updates the eight markers on every refresh. Min/Max tracking runs only when
             // TrackEnable is set, and MaxMinEnable 1 means Min and 2 means Max. A marker whose
             // index is outside the plot keeps its old value and label.
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MARKER_PER_TRACE; i++)
             {
 
                 if(markers[i].Selected || markers[i].Enabled)
@@ -234,7 +234,7 @@ namespace USBpm
 		private static string FormatMkMeasString(double val, string UnitsVal)
 		{
 			string cadena = "";
-			cadena = val.ToString("+##0.00;-##0.00;+##0.00");
+			cadena = val.ToString(AMPL_FORMAT_MARKER);
 			cadena = cadena + UnitsVal;
 
 			return cadena;
@@ -391,7 +391,7 @@ namespace USBpm
 			if (this.plotterPM.ZoomEnabled)
 			{
 				// Shift-drag zoom works only on a trigger capture under analysis, in modes 1 or 2.
-				if (this.ModeWork == 2 || this.ModeWork == 1)
+				if (this.ModeWork == MODE_NORMAL || this.ModeWork == MODE_SINGLE)
 				{
 					if (this.PMThreadCurrentStatus == PMThreadStatus.AnalyzeTrig)
 					{
@@ -439,14 +439,14 @@ namespace USBpm
 
 			int TrigIdx = 0;
 
-			if (this.ModeWork == 2)
+			if (this.ModeWork == MODE_NORMAL)
 			{
 				// In mode 2 the two trigger buffers take turns. The one not being filled,
 				// (indexMEMtrigbuff + 1) % 2, holds the last complete capture.
 				TrigIdx = (this.indexMEMtrigbuff + 1) % 2;
 			}
 
-			if (this.ModeWork == 2 || this.ModeWork == 1)
+			if (this.ModeWork == MODE_NORMAL || this.ModeWork == MODE_SINGLE)
 			{
 				if (this.PMThreadCurrentStatus == PMThreadStatus.AnalyzeTrig)
 				{
@@ -516,7 +516,7 @@ namespace USBpm
 						int index;
 						int TrigIdx = 0;
 
-						if (ModeWork == 2)
+						if (ModeWork == MODE_NORMAL)
 						{
 							TrigIdx = (indexMEMtrigbuff + 1) % 2;
 						}
@@ -662,7 +662,7 @@ namespace USBpm
 
 				int TrigIdx = 0;
 
-				if (ModeWork == 2)
+				if (ModeWork == MODE_NORMAL)
 				{
 					TrigIdx = (indexMEMtrigbuff + 1) % 2;
 				}
@@ -688,7 +688,7 @@ namespace USBpm
 
                 InitPlotCb();
 
-				if (ModeWork == 2 || ModeWork == 1)
+				if (ModeWork == MODE_NORMAL || ModeWork == MODE_SINGLE)
 				{
 					if (this.PMThreadCurrentStatus == PMThreadStatus.AnalyzeTrig)
 					{
@@ -722,7 +722,7 @@ namespace USBpm
 			{
 				int TrigIdx = 0;
 
-				if (ModeWork == 2)
+				if (ModeWork == MODE_NORMAL)
 				{
 					TrigIdx = (indexMEMtrigbuff + 1) % 2;
 				}
@@ -772,7 +772,7 @@ namespace USBpm
 
                 InitPlotCb();
 
-				if (ModeWork == 2 || ModeWork == 1)
+				if (ModeWork == MODE_NORMAL || ModeWork == MODE_SINGLE)
 				{
 					if (this.PMThreadCurrentStatus == PMThreadStatus.AnalyzeTrig)
 					{
@@ -887,25 +887,25 @@ namespace USBpm
                 xmlconfig.Settings["Ncamp1"].intValue = 500;
                 xmlconfig.Settings["Label2"].Value = "10ms";
                 xmlconfig.Settings["Freq2"].intValue = 100000;
-                xmlconfig.Settings["Ncamp2"].intValue = CONSTTimeout;
+                xmlconfig.Settings["Ncamp2"].intValue = 1000;
                 xmlconfig.Settings["Label3"].Value = "20ms";
                 xmlconfig.Settings["Freq3"].intValue = 50000;
-                xmlconfig.Settings["Ncamp3"].intValue = CONSTTimeout;
+                xmlconfig.Settings["Ncamp3"].intValue = 1000;
                 xmlconfig.Settings["Label4"].Value = "50ms";
                 xmlconfig.Settings["Freq4"].intValue = 20000;
-                xmlconfig.Settings["Ncamp4"].intValue = CONSTTimeout;
+                xmlconfig.Settings["Ncamp4"].intValue = 1000;
                 xmlconfig.Settings["Label5"].Value = "100ms";
                 xmlconfig.Settings["Freq5"].intValue = 10000;
-                xmlconfig.Settings["Ncamp5"].intValue = CONSTTimeout;
+                xmlconfig.Settings["Ncamp5"].intValue = 1000;
                 xmlconfig.Settings["Label6"].Value = "200ms";
                 xmlconfig.Settings["Freq6"].intValue = 5000;
-                xmlconfig.Settings["Ncamp6"].intValue = CONSTTimeout;
+                xmlconfig.Settings["Ncamp6"].intValue = 1000;
                 xmlconfig.Settings["Label7"].Value = "500ms";
-                xmlconfig.Settings["Freq7"].intValue = CONSTTimeout;
+                xmlconfig.Settings["Freq7"].intValue = 1000;
                 xmlconfig.Settings["Ncamp7"].intValue = 500;
                 xmlconfig.Settings["Label8"].Value = "1s";
-                xmlconfig.Settings["Freq8"].intValue = CONSTTimeout;
-                xmlconfig.Settings["Ncamp8"].intValue = CONSTTimeout;
+                xmlconfig.Settings["Freq8"].intValue = 1000;
+                xmlconfig.Settings["Ncamp8"].intValue = 1000;
                 xmlconfig.Save(fname);
 			}
 			catch (System.Exception exc)
@@ -1113,7 +1113,7 @@ namespace USBpm
         //--------------------------------------------------------------------------------------
         private void CreateMarkers()
         {
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MARKER_PER_TRACE; i++)
             {
                 this.markers[i] = new Marker();
             }
@@ -1121,9 +1121,9 @@ namespace USBpm
 
         private string GetMarkerState(int markerNumber)
         {
-            string strMarkerState = "-";
+            string strMarkerState = STR_MARKER_OFF;
             // Numbers of 8 and above show "-" rather than throwing.
-            if(markerNumber < 8)
+            if(markerNumber < MARKER_PER_TRACE)
             {
                 if(this.markers[markerNumber].Enabled == true)
                 {
@@ -1141,7 +1141,7 @@ namespace USBpm
             // The outer loop runs only once.
             for (int i = 0; i < 1; i++)
             {
-                for (int j = 0; j < 8; j++)
+                for (int j = 0; j < MARKER_PER_TRACE; j++)
                 {
                     if (this.markers[j].Selected == true)
                     {
@@ -1160,7 +1160,7 @@ namespace USBpm
         {
             for (int n = 0; n < 1; n++)
             {
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < MARKER_PER_TRACE; i++)
                 {
                     this.markers[i].Selected = false;
                 }
@@ -1170,7 +1170,7 @@ namespace USBpm
         //--------------------------------------------------------------------------------------
         private bool AtLeastOneMarkerEnabled()
         {
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MARKER_PER_TRACE; i++)
             {
                 if (this.markers[i].Enabled == true)
                 {
@@ -1183,7 +1183,7 @@ namespace USBpm
         //--------------------------------------------------------------------------------------
         private bool AllMkOff()
         {
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MARKER_PER_TRACE; i++)
             {
                 this.markers[i].Enabled = false;
             }
@@ -1199,7 +1199,7 @@ namespace USBpm
             // Returns 0 when no marker is enabled.
             int ret = 0;
 
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MARKER_PER_TRACE; i++)
             {
                 if (this.markers[i].Enabled == true)
                 {
@@ -1232,7 +1232,7 @@ namespace USBpm
                 // Resets the selection first, so it stays 0 when no other marker is still enabled.
                 this.SelectedMarker = 0;
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < MARKER_PER_TRACE; i++)
                 {
                     //un altro MK diventa selezionato e selezionabile
                     if (this.markers[i].Enabled == true)
@@ -1282,7 +1282,7 @@ namespace USBpm
         //--------------------------------------------------------------------------------------
         private void UpdateMkFreqIdx(int minX, int point)
         {
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MARKER_PER_TRACE; i++)
             {
                 if(markers[i].Selected || markers[i].Enabled)
                 {
@@ -1329,7 +1329,7 @@ namespace USBpm
         //--------------------------------------------------------------------------------------
         private void RiposizionaMK()
         {
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MARKER_PER_TRACE; i++)
             {
                 if(markers[i].Selected || markers[i].Enabled)
                 {
