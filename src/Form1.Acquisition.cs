@@ -209,11 +209,11 @@ namespace USBpm
             switch (keyData & Keys.KeyCode)
             {
                 case Keys.Up:
-                    CurrentMenu.UpArrFunction((double)1);
+                    CurrentMenu.UpArrFunction(1);
                     return true;
 
                 case Keys.Down:
-                    CurrentMenu.DownArrFunction((double)1);
+                    CurrentMenu.DownArrFunction(1);
                     return true;
             }
             return base.ProcessCmdKey(ref msg, keyData);
@@ -284,7 +284,7 @@ namespace USBpm
             // it with the text selected, ready for the next value.
             if (e.KeyCode == Keys.Enter)
             {
-                CurrentMenu.EnterFunction((double)1);
+                CurrentMenu.EnterFunction(1);
                 if (txtParamEdit.Text != "")
                 {
                     this.ActiveControl = this.txtParamEdit;

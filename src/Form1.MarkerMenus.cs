@@ -112,9 +112,7 @@ namespace USBpm
 
         string GetMKName(int SelectedParameter)
         {
-            string mname = "";
-            mname = resourceManager.GetString("MK") + SelectedParameter.ToString();
-            return mname;
+            return resourceManager.GetString("MK") + SelectedParameter.ToString();
         }
 
         /// <summary>
@@ -205,7 +203,7 @@ namespace USBpm
             // Cont caps the search at eight steps, so the loop stops even when no marker is
             // enabled. In that case it ends on the marker eight steps away, which is the one it
             // started from.
-            int Cont = 0; ;
+            int Cont = 0;
             do
             {
                 if (IncrDir == IncrDirection.Up)

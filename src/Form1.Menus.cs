@@ -17,31 +17,24 @@ namespace USBpm
 		private List<ReportPM> GetTraceMkForReport(string format)
 		{
 			List<ReportPM> list = new List<ReportPM>();
-			// The outer loop runs exactly once, so each enabled marker (at most eight) gives one
-			// row, in marker order.
-			for (int i = 0; i < 1; i++)
+			// Each enabled marker (at most eight) gives one row, in marker order.
+			for (int k = 0; k < MARKER_PER_TRACE; k++)
 			{
-				for (int k = 0; k < MARKER_PER_TRACE; k++)
+				// Assumes markers holds at least eight entries; fewer would throw an index
+				// exception.
+				Marker mk = markers[k];
+				if (mk.Enabled)
 				{
-					// Assumes markers holds at least eight entries; fewer would throw an index
-					// exception.
-					Marker mk = markers[k];
-					if (mk.Enabled)
-					{
-						string nameMk = string.Format("Mk{0}", (k + 1).ToString());
-						string freqMk = MeasuringFrequency.UiVal.ToString(FREQ_FORMAT) + "MHz";
-						// The sample label is the continuous period multiplied by the marker's
-						// point index, truncated to an int. Example: period 2 and index 150 give
-						// 300.
-						string sampleMk = string.Format(STR_FMT__PERIODSAMPLE, (int)(Period_Continue * markers[k].FreqVectorIdx.UiVal));
-						string levelMk = "";
-						{
-							// The sign is always shown, zero included, with two decimals; the
-							// units text passed in by the caller is appended.
-							levelMk = string.Format("{0}{1}", mk.OrdinateValue.Real.ToString(AMPL_FORMAT_MARKER), format);
-						}
-						list.Add(new ReportPM(true, false, false, false, nameMk, freqMk, sampleMk, levelMk));
-					}
+					string nameMk = string.Format("Mk{0}", (k + 1).ToString());
+					string freqMk = MeasuringFrequency.UiVal.ToString(FREQ_FORMAT) + "MHz";
+					// The sample label is the continuous period multiplied by the marker's
+					// point index, truncated to an int. Example: period 2 and index 150 give
+					// 300.
+					string sampleMk = string.Format(STR_FMT__PERIODSAMPLE, (int)(Period_Continue * markers[k].FreqVectorIdx.UiVal));
+					// The sign is always shown, zero included, with two decimals; the
+					// units text passed in by the caller is appended.
+					string levelMk = string.Format("{0}{1}", mk.OrdinateValue.Real.ToString(AMPL_FORMAT_MARKER), format);
+					list.Add(new ReportPM(true, false, false, false, nameMk, freqMk, sampleMk, levelMk));
 				}
 			}
 			return list;
@@ -161,20 +154,18 @@ namespace USBpm
         private int SetUITime(double coeff)
         {
 				string num;
-				int Fm;
 				// Text that has no number, or a number Convert.ToInt32 rejects (too big or not
 				// whole), leaves the refresh time as it was.
 				if (ExtractNumFromString(txtParamEdit.Text, out num))
 				{
 					try
 					{
-						Fm = Convert.ToInt32(num);
+						UIResfreshTime = Convert.ToInt32(num);
 					}
 					catch (Exception)
 					{
 						return 0;
 					}
-					UIResfreshTime = Fm;
 
 					// The same 1..10000 limits as the knob path apply to typed values.
 					if (UIResfreshTime < 1)
@@ -692,8 +683,7 @@ namespace USBpm
                     break;
                 case 2:
                     {
-						int m;
-						m = GetTraceMeasId(TracePwrUnitsVector);
+						int m = GetTraceMeasId(TracePwrUnitsVector);
                         lblParamName.Text = resourceManager.GetString("RefPosition");
                         txtParamEdit.Text = RefPosition[m].UiVal.ToString("##0.0");
                         CurrentMenu.EnterFunction = SetRefPosition;
@@ -972,7 +962,7 @@ namespace USBpm
 
         void LoadMenuTrace(int SelectedParameter)
         {
-            labelMM.Text = resourceManager.GetString("MENU_TRACE"); ;
+            labelMM.Text = resourceManager.GetString("MENU_TRACE");
 
 			CurrentMenu = new Menu(resourceManager.GetString("Units"), GetFormatName(TracePwrUnitsVector),
                                             resourceManager.GetString("Scale_low"), "",

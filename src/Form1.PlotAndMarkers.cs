@@ -233,11 +233,7 @@ namespace USBpm
 		/// </summary>
 		private static string FormatMkMeasString(double val, string UnitsVal)
 		{
-			string cadena = "";
-			cadena = val.ToString(AMPL_FORMAT_MARKER);
-			cadena = cadena + UnitsVal;
-
-			return cadena;
+			return val.ToString(AMPL_FORMAT_MARKER) + UnitsVal;
 		}
 
 		private void InitPlotCb()
@@ -289,17 +285,11 @@ namespace USBpm
 			this.plotterPM.Xdata = new double[this.PlotPointN];
 			this.plotterPM.Ydata = new double[this.PlotPointN];
 
-			int TraceMeasId = 0;
-
-			TraceMeasId = this.GetTraceMeasId(this.TracePwrUnitsVector);
-
-			double RefLev = this.RefLevel[TraceMeasId].UiVal;
-			double RefPos = this.RefPosition[TraceMeasId].UiVal;
-			int PointDiv = (int)this.PointPerDiv[0].UiVal;
+			int TraceMeasId = this.GetTraceMeasId(this.TracePwrUnitsVector);
 
 			for (int i = 0; i < this.PlotPointN; i++)
 			{
-				this.plotterPM.Xdata[i] = (double)i;
+				this.plotterPM.Xdata[i] = i;
 			}
 			this.plotterPM.XStart = 0;
 			this.plotterPM.XStop = this.PlotPointN - 1;
@@ -362,7 +352,7 @@ namespace USBpm
 		{
 			// Labels under 2 s are shown in ms, labels under 60 s in seconds, and longer ones as
 			// minutes and seconds.
-			double PeriodGsec = (double)(PeriodGraph / 1000.0);
+			double PeriodGsec = PeriodGraph / 1000.0;
 			int min = (int)(PeriodGsec / 60.0);
 			int sec = (int)(PeriodGsec - min * 60);
 
@@ -489,7 +479,7 @@ namespace USBpm
 					// of the plot area. For example, 80 px on a 400 px area with 500 points moves
 					// 100 points. Dragging to the right gives a negative offset, which shows
 					// earlier data.
-					int PointsToMove = (int)(((double)PlotPointN * PixelOnX) / points);
+					int PointsToMove = (int)((PlotPointN * PixelOnX) / points);
 
 					if (startMoveGR.X < stopMoveGR.X)
 					{
@@ -632,11 +622,9 @@ namespace USBpm
 				}
 			}
 
-			catch (System.SystemException ex)
+			catch (System.SystemException)
 			{
 				// Handling of system exceptions generated in the previous section...
-
-				String message = ex.Message;
 			}
 		}
 
@@ -667,11 +655,8 @@ namespace USBpm
 					TrigIdx = (indexMEMtrigbuff + 1) % 2;
 				}
 
-				double bound_right = plotterPM.bound_right;
-				double BorderLeft = plotterPM.BorderLeft;
-
 				//calcolo di quanto zoomare in sinistra e destra
-				int StartPunto = this.StartPointZoom + (int)(this.PlotPointN / 2 - NEW_PlotPointN / 2);
+				int StartPunto = this.StartPointZoom + this.PlotPointN / 2 - NEW_PlotPointN / 2;
 				// A window reaching past either end of the capture is moved back inside it.
 				StartPunto = Math.Max(0, Math.Min(StartPunto, NPOINT - NEW_PlotPointN));
 
@@ -707,11 +692,9 @@ namespace USBpm
 
 				return 0;
 			}
-			catch (System.SystemException ex)
+			catch (System.SystemException)
 			{
 				// Handling of system exceptions generated in the previous section...
-
-				String message = ex.Message;
 				return 1;
 			}
 		}
@@ -736,7 +719,7 @@ namespace USBpm
 				// The new point count has the same share of PlotPointN as the rubber band has of
 				// the plot area width. The window start is the left edge of the band converted to
 				// points, added to the current zoom offset.
-				int NEW_PlotPointN = (int)(((double)PlotPointN * NewPointN) / points);
+				int NEW_PlotPointN = (int)((PlotPointN * NewPointN) / points);
 
 				int mZoom = 0;
 				if (plotterPM.StopZoomPoint.X < plotterPM.StartZoomPoint.X)
@@ -792,11 +775,9 @@ namespace USBpm
 
 				return 0;
 			}
-			catch (System.SystemException ex)
+			catch (System.SystemException)
 			{
 				// Handling of system exceptions generated in the previous section...
-
-				String message = ex.Message;
 				return 1;
 			}
 		}
@@ -1138,15 +1119,11 @@ namespace USBpm
         private int GetSelectedMarker()
         {
 
-            // The outer loop runs only once.
-            for (int i = 0; i < 1; i++)
+            for (int j = 0; j < MARKER_PER_TRACE; j++)
             {
-                for (int j = 0; j < MARKER_PER_TRACE; j++)
+                if (this.markers[j].Selected == true)
                 {
-                    if (this.markers[j].Selected == true)
-                    {
-                        return j;
-                    }
+                    return j;
                 }
             }
 
@@ -1158,12 +1135,9 @@ namespace USBpm
         //--------------------------------------------------------------------------------------
         private void DeselectAllMarkers()
         {
-            for (int n = 0; n < 1; n++)
+            for (int i = 0; i < MARKER_PER_TRACE; i++)
             {
-                for (int i = 0; i < MARKER_PER_TRACE; i++)
-                {
-                    this.markers[i].Selected = false;
-                }
+                this.markers[i].Selected = false;
             }
         }
 
@@ -1401,7 +1375,7 @@ namespace USBpm
 
                 // Reads the new position back into AbscissaValue. The clamping above keeps the
                 // index inside Ydata.
-                markers[selectedMarker].AbscissaValue = Convert.ToDouble(this.plotterPM.Ydata[markers[selectedMarker].FreqVectorIdx.UiVal]);
+                markers[selectedMarker].AbscissaValue = this.plotterPM.Ydata[markers[selectedMarker].FreqVectorIdx.UiVal];
 
                 this.LoadMkSelFreqCb(0);
             }
